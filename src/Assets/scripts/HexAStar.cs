@@ -24,7 +24,7 @@ public class HexAStar
             if(GameDefaultManager.Instance._roleKind == RoleKind.Detective){
                 routeForm = RouteForm.detectiveForm;
             }
-            else if(GameDefaultManager.Instance._roleKind == RoleKind.JackKiller){
+            else if(GameDefaultManager.Instance._roleKind == RoleKind.Jack){
                 //杰克形态
                 if(GameDefaultManager.Instance._jackChessUnitKind == chess.GetComponent<ChessUnit>().chessUnitKind){
                     routeForm = RouteForm.jackForm;

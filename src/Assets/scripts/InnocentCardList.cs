@@ -57,7 +57,7 @@ public class InnocentCardList : MonoBehaviour {
 		switch (cmd)
 		{
 			case CMD.jack_choose_card:
-				if(GameDefaultManager.Instance._roleKind == RoleKind.JackKiller)
+				if(GameDefaultManager.Instance._roleKind == RoleKind.Jack)
 				{
 					titletext.GetComponent<Text>().text = "杰克方请随机抽取一张牌，决定杰克的真实身份";
 					SetCardListBlocksRaycasts(true);

@@ -470,7 +470,7 @@ public class ChessUnit : MonoBehaviour
                 {
                     jsonData["route_form"] = 1;
                 }
-                else if(GameDefaultManager.Instance._roleKind == RoleKind.murderer && chessUnitKind == GameDefaultManager.Instance._jackChessUnitKind && GameDefaultManager.Instance.CurrentDay > 1)
+                else if(GameDefaultManager.Instance._roleKind == RoleKind.Jack && chessUnitKind == GameDefaultManager.Instance._jackChessUnitKind && GameDefaultManager.Instance.CurrentDay > 1)
                 {
 					jsonData["route_form"] = 2;//逆向收集
                 }

@@ -234,7 +234,7 @@ public class HttpMessageManager
             case NET_MSG.BindPhoneServiceRequest:
                 {
                     PanelMainUIController.Instance.CloseUILoading();
-                    Transform UIBindingPhonePanelTransform = PanelMainUIController.Instance.PanelPopupWindow.transform.Find("UIRegisterPanel");
+                    Transform UIBindingPhonePanelTransform = PanelMainUIController.Instance.PanelPopupWindow.transform.Find("BindingPhonePanel");
                     if (UIBindingPhonePanelTransform != null)
                     {
                         if (netResult == NetResult.Success)

@@ -3,7 +3,6 @@ using DG.Tweening;
 using UnityEngine.UI;
 using DG;
 using cn.SMSSDK.Unity;
-using cn.SMSSDK.MiniJSON;
 using LitJson;
 
 public class FindPasswordPanelController : MonoBehaviour

@@ -82,7 +82,7 @@ public class GameMainLogic
     {
         if (GameDefaultManager.Instance.Player_CMD == CMD.detective_choose_firstcard || GameDefaultManager.Instance.Player_CMD == CMD.detective_choose_secondcard)//当轮结束调查型操作
         {
-            if (GameDefaultManager.Instance._roleKind == RoleKind.jack)
+            if (GameDefaultManager.Instance._roleKind == RoleKind.Jack)
             {
                 PanelMainUIController.Instance.ShowLayer(PanelMainUIController.UILayer.L_Mask);
             }
@@ -95,7 +95,7 @@ public class GameMainLogic
         }
         else if (GameDefaultManager.Instance.Player_CMD == CMD.jack_choose_firstcard || GameDefaultManager.Instance.Player_CMD == CMD.jack_choose_secondcard)//当轮结束jack型操作
         {
-            if (GameDefaultManager.Instance._roleKind == RoleKind.jack)
+            if (GameDefaultManager.Instance._roleKind == RoleKind.Jack)
             {
                 Debug.Log("Jack RoundEndMaskControl");
                 SoundManager.instance.PlayExfSound(SoundType.your_round);

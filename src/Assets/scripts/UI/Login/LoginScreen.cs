@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using XMPP;
-using XMPP.sasl;
-using XMPP.tls;
 using System.Collections;
 using UnityEngine.UI;
 using System;
