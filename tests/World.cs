@@ -23,6 +23,52 @@ public static class World
         var game = typeof(GlobalListener).Assembly;
         foreach (var f in game.GetType("XMPP.XMPPBridge").GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             (f.GetValue(null) as IDictionary)?.Clear();
+        // the game's static state: singletons and the events of objects of the previous world
+        foreach (var type in game.GetTypes())
+            foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!f.IsInitOnly && !f.IsLiteral && !type.IsGenericTypeDefinition
+                    && (f.FieldType == type || typeof(Delegate).IsAssignableFrom(f.FieldType)))
+                    f.SetValue(null, null);
+        GameDefaultManager.room = null;
+        GameDefaultManager.roomModel = null;
+        GameDefaultManager._otherPlayerModel = null;
+        _server?.Stop();
+        _server = null;
+    }
+
+    static GameWebServer _server;
+
+    /// <summary>The stand-in web server on a free port of this machine, with WebManager pointed at it.</summary>
+    public static GameWebServer Server(int version = 1, bool forceUpdate = false)
+    {
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        _server = new GameWebServer(port, version, forceUpdate);
+        _server.Start();
+        WebManager.ServerUrl = _server.Url;
+        return _server;
+    }
+
+    /// <summary>Registers the game's prefabs and scenes (as the example does) and loads login_scene.</summary>
+    public static void StartGame()
+    {
+        Scenes.Register();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("login_scene");
+        Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "login_scene", "login_scene");
+    }
+
+    public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+
+    /// <summary>The texts of the toasts on screen.</summary>
+    public static System.Collections.Generic.List<string> Toasts()
+    {
+        var texts = new System.Collections.Generic.List<string>();
+        foreach (Transform tip in PanelMainUIController.Instance.PanelPopupTip.transform)
+            if (tip.name == "UIToast")
+                texts.Add(tip.Find("LabelText").GetComponent<UnityEngine.UI.Text>().text);
+        return texts;
     }
 
     /// <summary>Runs frames until <paramref name="done"/>, failing the test if it never happens.</summary>

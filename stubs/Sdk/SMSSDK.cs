@@ -24,7 +24,6 @@ namespace cn.SMSSDK.Unity
     {
         public string appKey;
         public string appSerect;
-        public bool useGUILayout = true;
 
         private SMSSDKHandler _handler;
         private readonly Dictionary<string, string> _codes = new Dictionary<string, string>();

@@ -8,6 +8,7 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool _awoken, _started, _isOn;
+        public bool useGUILayout = true;
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
