@@ -18,11 +18,8 @@ public class StartAndLoginTests
     public void StartAutoLogsInWithTheSavedLogin()
     {
         World.Reset();
-        World.Server().AddUser("alice", "secret", "Alice");
-        SaveLogin("alice", "secret");
-        World.StartGame();
+        World.LoggedIn();
 
-        World.Until(() => World.Scene == "hall_scene", "hall_scene");
         Assert.True(GlobalListener.Instance.client.isconnected);
         Assert.NotNull(GameObject.Find("globalListener(Clone)"));
         Assert.NotNull(SoundManager.instance);

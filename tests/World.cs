@@ -59,6 +59,20 @@ public static class World
         Until(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "login_scene", "login_scene");
     }
 
+    /// <summary>A user the server knows, logged in through the login screen (saved login, auto-login) and in hall_scene.</summary>
+    public static GameWebServer LoggedIn(string name = "alice", string password = "secret", string nickname = "Alice")
+    {
+        var server = _server ?? Server();
+        server.AddUser(name, password, nickname);
+        PlayerPrefs.SetString("login_user_name", name);
+        PlayerPrefs.SetString("login_password", password);
+        PlayerPrefs.SetString("logintype", "1");
+        StartGame();
+        Until(() => Scene == "hall_scene", "hall_scene");
+        EngineHost.Frames(2);
+        return server;
+    }
+
     public static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
 
     /// <summary>The texts of the toasts on screen.</summary>
