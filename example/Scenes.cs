@@ -21,8 +21,11 @@ public static partial class Scenes
         {
             var sound = go.AddComponent<SoundManager>();
             sound._backgroundMusicSource = go.AddComponent<AudioSource>();
+            sound._backgroundMusicSource.clip = AudioClip.Create("background", 1, 1, 44100, false);
             sound._exfSoundSource = go.AddComponent<AudioSource>();
         });
+        foreach (var sound in Enum.GetNames(typeof(SoundType)))
+            EngineHost.AddResource(SoundManager.soundPath + sound, AudioClip.Create(sound, 1, 1, 44100, false));
         Prefab("Prefabs/AsyncImageDownload", "AsyncImageDownload", go => go.AddComponent<AsyncImageDownload>());
         UIPrefab("UIToast", go =>
         {

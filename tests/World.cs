@@ -32,6 +32,7 @@ public static class World
         GameDefaultManager.room = null;
         GameDefaultManager.roomModel = null;
         GameDefaultManager._otherPlayerModel = null;
+        Map._resetGameData = null;
         _server?.Stop();
         _server = null;
     }

@@ -47,10 +47,14 @@ public class GameWebServer
         _version = version;
         _forceUpdate = forceUpdate;
         _listener.Prefixes.Add(Url);
+        RuleIntroduceUrl = Url + "rule";
     }
 
     /// <summary>Base address, e.g. "http://127.0.0.1:8080/" (what WebManager.ServerUrl should be set to).</summary>
     public string Url { get; }
+
+    /// <summary>The rules page the system config names ("" for none).</summary>
+    public string RuleIntroduceUrl { get; set; }
 
     public void Start()
     {
@@ -123,7 +127,7 @@ public class GameWebServer
                     ["updateurl"] = Url + "download",
                     ["updatemessage"] = "新版本 " + _version + " 已发布",
                     ["forceupdate"] = _forceUpdate ? 1 : 0,
-                    ["ruleintroduceurl"] = Url + "rule"
+                    ["ruleintroduceurl"] = RuleIntroduceUrl
                 });
             case "user/register":
                 if (string.IsNullOrEmpty(f["username"]) || string.IsNullOrEmpty(f["password"]))

@@ -1594,7 +1594,7 @@ public class Map : MonoBehaviour
                     }
                 }
                 _showRound.GetChild(0).GetComponent<Image>().sprite = _iconPoliceBlue;
-                if (i < count - 1 || i == count - 1 && count < 1 - (int)data["day"] % 2 + (int)data["round"])
+                if (i < count - 1 || i == count - 1 && count < (1 - (int)data["day"] % 2) * 4 + (int)data["round"])
                 {
                     _roundCardRightBar.GetChild(i).GetComponent<Image>().color = new Color(0.5F, 0.5F, 0.5F);
                 }
@@ -1744,7 +1744,7 @@ public class Map : MonoBehaviour
 
             switch (mapUnit.mapUnitKind)
             {
-                case MapUnitKind.Street:
+                case MapUnitKind.defaultValue:
                 case MapUnitKind.Well:
                 case MapUnitKind.LightHolder:
                     {

@@ -367,9 +367,9 @@ public class ChessUnit : MonoBehaviour
 
         foreach (Transform item in mapPositon.GetComponent<MapUnit>().neighborsList)
         {
-            if (((item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Water) && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Water)) ||
-                 (item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Water) ||
-                 (item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Water && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well))))
+            if (((item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.defaultValue) && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.defaultValue)) ||
+                 (item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.defaultValue) ||
+                 (item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.defaultValue && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well))))
             {
                 if (item.GetComponent<MapUnit>()._stepLevel == 100 || item.GetComponent<MapUnit>()._stepLevel - mapPositon.GetComponent<MapUnit>()._stepLevel > 1)
                 {

@@ -41,7 +41,7 @@ public class GameDefaultManager
     [HideInInspector]
     public List<ChessUnitKind> _evenRoundCardList;
     [HideInInspector]
-    public ChessUnitKind _jackChessUnitKind;
+    public ChessUnitKind _jackChessUnitKind = ChessUnitKind.defaultKind;
     [HideInInspector]
     public RoleKind _roleKind;
     [HideInInspector]

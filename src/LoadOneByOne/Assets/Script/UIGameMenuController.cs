@@ -86,6 +86,7 @@ public class UIGameMenuController : MonoBehaviour
 	private void UICancel()
 	{
 		UIConfirmWindowController._cancelBtnOnClick -= UICancel;
+		UIConfirmWindowController._confirmBtnOnClick -= UIToChangeUser;
 		PanelMainUIController.Instance.PanelPopupWindow.SetActive(false);
 	}
 

@@ -193,7 +193,7 @@ public class UICardListController : MonoBehaviour
         obj.transform.SetParent(prefab.transform, false);
         obj.name = "JackCard";
 
-        if (GameDefaultManager.Instance._roleKind == RoleKind.Detective)
+        if (GameDefaultManager.Instance._roleKind == RoleKind.Jack)
         {
             obj.transform.Find("back").gameObject.SetActive(false);
             obj.transform.Find("front").gameObject.SetActive(true);

@@ -206,6 +206,8 @@ public class LoginScreen : MonoBehaviour
     public void LoginInBtnOnClick(int logintype, string userName, string userPassword)
     {
         Debug.Log("logintype " + logintype);
+        _userName = userName;
+        _userPassword = userPassword;
         WWWForm form = new WWWForm();
         form.AddField("username", userName);
         form.AddField("password", userPassword);
