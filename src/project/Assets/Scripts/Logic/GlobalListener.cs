@@ -214,6 +214,7 @@ public class GlobalListener : MonoBehaviour,SMSSDKHandler {
 	void UIConfirmWindowConfirmCallBack()
 	{
 		UIConfirmWindowController._confirmBtnOnClick -= UIConfirmWindowConfirmCallBack;
+		UIConfirmWindowController._cancelBtnOnClick -= UIConfirmWindowCancelCallBack;
 		if (client != null)
 		{
 			client.connect();

@@ -1,0 +1,210 @@
+using System.Collections.Generic;
+using Fabric.Crashlytics;
+using UnityEngine;
+using UnityEngine.UI;
+using XMPP;
+using Xunit;
+
+/// <summary>Jobs 28 to 30: connection loss, the back key, crash reports.</summary>
+public class ConnectionTests
+{
+    static PanelMainUIController Canvas => PanelMainUIController.Instance;
+    static T Popup<T>(string name) where T : Component => Canvas.PanelPopupWindow.transform.Find(name)?.GetComponent<T>();
+    static UIConfirmWindowController Confirm => Popup<UIConfirmWindowController>("UIConfirmWindowPanel");
+
+    static void EndConnection(XMPPClient.ConnectionError error) =>
+        World.xmppTestEndConnection(GlobalListener.Instance.client.identifier, (int)error);
+
+    static void Back()
+    {
+        EngineHost.PressKey(KeyCode.Escape);
+        EngineHost.Frames(2);
+    }
+
+    static bool LoggedOut() => World.Scene == "login_scene" && !PlayerPrefs.HasKey("login_user_name")
+        && !PlayerPrefs.HasKey("login_password") && !PlayerPrefs.HasKey("logintype");
+
+    [Theory]
+    [InlineData(XMPPClient.ConnectionError.ConnStreamError, "KickoutWindowPanel", "ConfirmBtn", "你的账号在其他设备登录，请重新登录~！")]
+    [InlineData(XMPPClient.ConnectionError.ConnIoError, "UIConfirmWindowPanel", "CancelBtn", "当前网络状态较差，是否重试？")]
+    public void ConnectionLossWindowLeadsBackToLoginWithTheSavedLoginCleared(XMPPClient.ConnectionError error, string window, string button, string text)
+    {
+        World.Reset();
+        World.LoggedIn();
+
+        EndConnection(error);
+
+        World.Until(() => Popup<Transform>(window) != null, window);
+        Assert.True(Canvas.PanelPopupWindow.activeSelf);
+        Assert.Equal(text, Popup<Transform>(window).Find("LabelText").GetComponent<Text>().text);
+        Popup<Transform>(window).Find(button).GetComponent<Button>().onClick.Invoke();
+        World.Until(LoggedOut, "login_scene with the saved login cleared");
+        EngineHost.Frames(10);
+        Assert.Equal("login_scene", World.Scene);
+        Assert.False(GlobalListener.Instance.client.isconnected);
+    }
+
+    [Fact]
+    public void RetryAfterANetworkErrorConnectsAgainAndLaterWindowsDoNotLogOut()
+    {
+        World.Reset();
+        World.LoggedIn();
+        EndConnection(XMPPClient.ConnectionError.ConnIoError);
+        World.Until(() => Confirm != null, "the retry window");
+
+        Confirm._confirmBtn.onClick.Invoke();
+
+        World.Until(() => GlobalListener.Instance.client.isconnected && Confirm == null, "connected again");
+        Assert.Equal("hall_scene", World.Scene);
+        Assert.True(PlayerPrefs.HasKey("login_password"));
+        Back();
+        Assert.Equal("确定要退出游戏吗？", Confirm._labelText.text);
+        Confirm._cancelBtn.onClick.Invoke();
+        World.Until(() => Confirm == null, "the quit window closed");
+        EngineHost.Frames(10);
+        Assert.Equal("hall_scene", World.Scene);
+        Assert.True(GlobalListener.Instance.client.isconnected);
+    }
+
+    [Fact]
+    public void ReconnectShowsReconnectingThenReconnected()
+    {
+        World.Reset();
+        World.LoggedIn();
+
+        World.xmppTestReconnect(GlobalListener.Instance.client.identifier);
+
+        World.Until(() => World.Toasts().Contains("重新连接成功"), "the reconnected message");
+        Assert.Contains("重新连接......", World.Toasts());
+        Assert.True(GlobalListener.Instance.client.isconnected);
+    }
+
+    [Fact]
+    public void InAGameAReconnectLeavesTheRoomAndJoinsItAgain()
+    {
+        World.Reset();
+        GameBoard.Start();
+        var seen = new List<string>();
+        GameBoard.Server.Room.memberLeaveCallback = (r, nick) => seen.Add(nick + " left");
+        GameBoard.Server.Room.memberJoinCallback = (r, nick, a, role) => seen.Add(nick + " joined");
+
+        World.xmppTestReconnect(GlobalListener.Instance.client.identifier);
+
+        World.Until(() => Canvas.PanelPopupTip.transform.Find("LoadingPanel") != null, "the loading spinner");
+        World.Until(() => seen.Count == 2, "the player leaving and joining again");
+        Assert.Equal(new[] { GameBoard.Me + " left", GameBoard.Me + " joined" }, seen);
+        World.Until(() => Canvas.PanelPopupTip.transform.Find("LoadingPanel") == null, "the spinner closed");
+        Assert.Contains("重新连接成功", World.Toasts());
+        Assert.Null(Popup<KickoutWindowController>("KickoutWindowPanel"));
+        GameBoard.Send("roomtimer", GameBoard.Me, ("timenum", 30));
+        Assert.Equal("game_scene", World.Scene);
+    }
+
+    [Fact]
+    public void BackKeyClosesTheTopPanel()
+    {
+        World.Reset();
+        World.LoggedIn();
+        AccountPanels.Register();
+        GameObject.Find("Canvas/PanelBottom/UIHomePanel").GetComponent<UIHomePanelController>()._settingBtn.onClick.Invoke();
+        Assert.NotNull(Popup<UIGameMenuController>("UIGameMenuPanel"));
+
+        Back();
+
+        Assert.Null(Popup<UIGameMenuController>("UIGameMenuPanel"));
+        Assert.False(Canvas.PanelPopupWindow.activeSelf);
+        Assert.NotNull(GameObject.Find("Canvas/PanelBottom/UIHomePanel"));
+        Assert.False(EngineHost.QuitRequested);
+    }
+
+    [Fact]
+    public void BackKeyOnTheHomePanelAsksToQuitAndAgainClosesTheQuestion()
+    {
+        World.Reset();
+        World.LoggedIn();
+
+        Back();
+        Assert.Equal("确定要退出游戏吗？", Confirm._labelText.text);
+        Back();
+        World.Until(() => Confirm == null, "the question closed");
+        Assert.False(EngineHost.QuitRequested);
+        Back();
+        Confirm._confirmBtn.onClick.Invoke();
+
+        World.Until(() => EngineHost.QuitRequested, "quit");
+    }
+
+    [Fact]
+    public void BackKeyInARoomLeavesIt()
+    {
+        World.Reset();
+        HallPanels.Register();
+        var web = World.LoggedIn();
+        using (var http = new System.Net.Http.HttpClient())
+            http.PostAsync(WebManager.ServerUrl + "room/quickjoin", new System.Net.Http.FormUrlEncodedContent(
+                new Dictionary<string, string> { ["userid"] = web.AddUser("bob", "pw", "Bob") })).Result.EnsureSuccessStatusCode();
+        GameObject.Find("Canvas/PanelBottom/UIHomePanel").GetComponent<UIHomePanelController>()._gameHallBtn.onClick.Invoke();
+        World.Until(() => GameObject.Find("Canvas/PanelBottom/HallPanel1/TableView/TableViewContent/0/0") != null, "the hall list");
+        EngineHost.Frames(2);
+        GameObject.Find("Canvas/PanelBottom/HallPanel1/TableView/TableViewContent/0/0").GetComponent<Button>().onClick.Invoke();
+        World.Until(() => GameObject.Find("Canvas/PanelBottom/UIRoomPanel") != null, "the room panel");
+        string me = GlobalListener.Instance.UserModel.userid, left = null;
+        var server = new Peer("gameserver").Join(GameDefaultManager.room.config.roomname, "gameserver");
+        server.Room.memberLeaveCallback = (r, nick) => left = nick;
+
+        Back();
+
+        World.Until(() => left == me && GameObject.Find("Canvas/PanelBottom/UIRoomPanel") == null, "the room left");
+        Assert.Null(GameDefaultManager.room);
+        Assert.NotNull(GameObject.Find("Canvas/PanelBottom/UIHomePanel"));
+        Assert.Equal("hall_scene", World.Scene);
+    }
+
+    [Fact]
+    public void BackKeyInAGameOpensTheGameOptions()
+    {
+        World.Reset();
+        GameBoard.Start();
+
+        Back();
+
+        Assert.True(Popup<GameOptionsPanelController>("GameOptionsPanel").gameObject.activeInHierarchy);
+        Assert.Equal("game_scene", World.Scene);
+        Assert.False(EngineHost.QuitRequested);
+    }
+
+    [Fact]
+    public void BackKeyOnTheLoginScreenQuits()
+    {
+        World.Reset();
+        World.Server();
+        World.StartGame();
+        World.Until(() => !WebManager.Instance.IsFirstStartApp, "the system config");
+
+        Back();
+
+        World.Until(() => EngineHost.QuitRequested, "quit");
+    }
+
+    [Fact]
+    public void ErrorsExceptionsAndAssertsInTheLogAreReportedAndOtherLogsAreNot()
+    {
+        World.Reset();
+        World.Server();
+        World.StartGame();
+        string tag = System.Guid.NewGuid().ToString();
+
+        Debug.Log("log " + tag);
+        Debug.LogWarning("warning " + tag);
+        Debug.LogError("error " + tag);
+        Debug.LogException(new System.InvalidOperationException("exception " + tag));
+        Debug.Assert(false, "assert " + tag);
+        var thread = new System.Threading.Thread(() => Debug.LogError("thread " + tag));
+        thread.Start();
+        thread.Join();
+
+        List<string> reports;
+        lock (Crashlytics.Reports) reports = Crashlytics.Reports.FindAll(r => r.reason.Contains(tag)).ConvertAll(r => r.name + ": " + r.reason);
+        Assert.Equal(new[] { "Error: error " + tag, "Exception: InvalidOperationException: exception " + tag, "Assert: assert " + tag, "Error: thread " + tag }, reports);
+    }
+}
