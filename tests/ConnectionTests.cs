@@ -139,14 +139,8 @@ public class ConnectionTests
     {
         World.Reset();
         HallPanels.Register();
-        var web = World.LoggedIn();
-        using (var http = new System.Net.Http.HttpClient())
-            http.PostAsync(WebManager.ServerUrl + "room/quickjoin", new System.Net.Http.FormUrlEncodedContent(
-                new Dictionary<string, string> { ["userid"] = web.AddUser("bob", "pw", "Bob") })).Result.EnsureSuccessStatusCode();
-        GameObject.Find("Canvas/PanelBottom/UIHomePanel").GetComponent<UIHomePanelController>()._gameHallBtn.onClick.Invoke();
-        World.Until(() => GameObject.Find("Canvas/PanelBottom/HallPanel1/TableView/TableViewContent/0/0") != null, "the hall list");
-        EngineHost.Frames(2);
-        GameObject.Find("Canvas/PanelBottom/HallPanel1/TableView/TableViewContent/0/0").GetComponent<Button>().onClick.Invoke();
+        World.LoggedIn();
+        GameObject.Find("Canvas/PanelBottom/UIHomePanel").GetComponent<UIHomePanelController>()._quickStartBtn.onClick.Invoke();
         World.Until(() => GameObject.Find("Canvas/PanelBottom/UIRoomPanel") != null, "the room panel");
         string me = GlobalListener.Instance.UserModel.userid, left = null;
         var server = new Peer("gameserver").Join(GameDefaultManager.room.config.roomname, "gameserver");

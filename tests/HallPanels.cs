@@ -10,7 +10,8 @@ public static class HallPanels
 
     public static void Register()
     {
-        var roomCell = UIPrefab("RoomCell", RoomCell);
+        // the cell the program makes on the fly under the canvas (quick join, robot and created rooms) is never shown
+        var roomCell = UIPrefab("RoomCell", go => { RoomCell(go); go.SetActive(false); });
         var row = Prefab(null, "RowCell", go =>
         {
             go.AddComponent<RowCell>();
