@@ -49,18 +49,6 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
-        internal static void SendOneArg(MonoBehaviour mb, string message, object arg)
-        {
-            for (Type t = mb.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-            {
-                var m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { arg.GetType() }, null);
-                if (m == null) continue;
-                try { m.Invoke(mb, new[] { arg }); }
-                catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
-                return;
-            }
-        }
-
         /// <summary>Brings one behaviour's state in line with its object: Awake once the object is active, then
         /// OnEnable/OnDisable as "enabled and active" changes. Deactivating the object stops its coroutines.</summary>
         internal static void Sync(MonoBehaviour mb)
@@ -154,10 +142,8 @@ namespace UnityEngine
 
         internal static void RunFrame(float dt)
         {
-            Time.unscaledDeltaTime = dt;
-            Time.deltaTime = dt * Time.timeScale;
-            Time.time += Time.deltaTime;
-            Time.unscaledTime += dt;
+            Time.deltaTime = dt;
+            Time.time += dt;
             Time.frameCount++;
             Input.BeginFrame();
 

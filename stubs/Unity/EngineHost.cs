@@ -70,10 +70,10 @@ namespace UnityEngine
         public static bool RunUntil(Func<bool> done, float maxSeconds = 10f, float deltaTime = 1f / 30f)
         {
             var real = Stopwatch.StartNew();
-            float start = Time.unscaledTime;
+            float start = Time.time;
             while (!done())
             {
-                if (Time.unscaledTime - start >= maxSeconds && real.Elapsed.TotalSeconds >= maxSeconds) return false;
+                if (Time.time - start >= maxSeconds && real.Elapsed.TotalSeconds >= maxSeconds) return false;
                 Frame(deltaTime);
                 Thread.Sleep(2);
             }

@@ -11,12 +11,9 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
-        public static int frameCount { get; internal set; }
-        public static float timeScale { get; set; } = 1f;
-        internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = 0; frameCount = 0; timeScale = 1f; }
+        internal static int frameCount { get; set; }
+        internal static void Reset() { deltaTime = time = 0; frameCount = 0; }
     }
 
     public enum KeyCode

@@ -48,21 +48,13 @@ public class ChangeTheMap
                 {
                     continue;
                 }
-                switch (chessUnit.chessUnitKind)
+                if (chessUnit.chessUnitKind <= ChessUnitKind.Jeremy_Bert)//0-7 是人物
                 {
-                    case ChessUnitKind.Sherlock_Holmes:
-                    case ChessUnitKind.John_H_Watson:
-                    case ChessUnitKind.John_Smith:
-                    case ChessUnitKind.Inspector_Lestrade:
-                    case ChessUnitKind.Sergeant_Goodley:
-                    case ChessUnitKind.Miss_Stealthy:
-                    case ChessUnitKind.Sir_William_Gull:
-                    case ChessUnitKind.Jeremy_Bert:
-                        mapUnit._standOnRole = chess.gameObject;
-                        break;
-                    default://灯、井盖、警察公告板
-                        mapUnit._putOnObject = chess.gameObject;
-                        break;
+                    mapUnit._standOnRole = chess.gameObject;
+                }
+                else//灯、井盖、警察公告板
+                {
+                    mapUnit._putOnObject = chess.gameObject;
                 }
                 chessUnit._standAtMapTransform = item;
                 chess.localPosition = item.localPosition;

@@ -96,31 +96,14 @@ public class MessageBox : MonoBehaviour
         switch (_chessUnit.chessUnitKind)
         {
             case ChessUnitKind.John_Smith:
-                return kind == ChessUnitKind.light1 || kind == ChessUnitKind.light2 || kind == ChessUnitKind.light3
-                    || kind == ChessUnitKind.light4 || kind == ChessUnitKind.light5 || kind == ChessUnitKind.light6;
+                return kind >= ChessUnitKind.light1 && kind <= ChessUnitKind.light6;
             case ChessUnitKind.Inspector_Lestrade:
                 return (kind == ChessUnitKind.PoliceBoardA || kind == ChessUnitKind.PoliceBoardB) && chessUnit.gameObject.activeSelf;
             case ChessUnitKind.Jeremy_Bert:
                 return kind == ChessUnitKind.cap0 || kind == ChessUnitKind.cap1;
             case ChessUnitKind.Sergeant_Goodley:
             case ChessUnitKind.Sir_William_Gull:
-                if (chessUnit.gameObject == _sender)
-                {
-                    return false;
-                }
-                switch (kind)
-                {
-                    case ChessUnitKind.Sherlock_Holmes:
-                    case ChessUnitKind.John_H_Watson:
-                    case ChessUnitKind.John_Smith:
-                    case ChessUnitKind.Inspector_Lestrade:
-                    case ChessUnitKind.Sergeant_Goodley:
-                    case ChessUnitKind.Miss_Stealthy:
-                    case ChessUnitKind.Sir_William_Gull:
-                    case ChessUnitKind.Jeremy_Bert:
-                        return true;
-                }
-                return false;
+                return chessUnit.gameObject != _sender && kind <= ChessUnitKind.Jeremy_Bert;//0-7 是人物
         }
         return false;
     }
