@@ -101,8 +101,8 @@ public static partial class Scenes
         });
     }
 
-    /// <summary>A scene's canvas: child 0 the background, child 1 the bottom layer, then the other layers; the popup
-    /// window layer starts hidden (the scripts show it when they open a window).</summary>
+    /// <summary>A scene's canvas: child 0 the background, child 1 the bottom layer, then the other layers, the mask
+    /// below the popups; the popup window layer starts hidden (the scripts show it when they open a window).</summary>
     public static PanelMainUIController Canvas()
     {
         var canvas = new GameObject("Canvas", typeof(RectTransform));
@@ -112,10 +112,10 @@ public static partial class Scenes
         Child<Image>(canvas, "Background");
         main.PanelBottom = Layer(canvas, "PanelBottom");
         main.PanelTop = Layer(canvas, "PanelTop");
+        main.PanelMask = Layer(canvas, "PanelMask");
         main.PanelPopupWindow = Layer(canvas, "PanelPopupWindow");
         main.PanelPopupWindow.SetActive(false);
         main.PanelPopupTip = Layer(canvas, "PanelPopupTip");
-        main.PanelMask = Layer(canvas, "PanelMask");
         main.PanelCanoperate = Layer(canvas, "PanelCanoperate");
         return main;
     }

@@ -21,16 +21,32 @@ public class ConnectionTests
         EngineHost.Frames(2);
     }
 
+    /// <summary>Whether a window's static click event still holds a handler (the event's compiler-made field).</summary>
+    static bool Hooked<T>(string clickEvent) =>
+        typeof(T).GetField(clickEvent, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null) != null;
+
     static bool LoggedOut() => World.Scene == "login_scene" && !PlayerPrefs.HasKey("login_user_name")
         && !PlayerPrefs.HasKey("login_password") && !PlayerPrefs.HasKey("logintype");
 
     [Theory]
     [InlineData(XMPPClient.ConnectionError.ConnStreamError, "KickoutWindowPanel", "ConfirmBtn", "你的账号在其他设备登录，请重新登录~！")]
     [InlineData(XMPPClient.ConnectionError.ConnIoError, "UIConfirmWindowPanel", "CancelBtn", "当前网络状态较差，是否重试？")]
-    public void ConnectionLossWindowLeadsBackToLoginWithTheSavedLoginCleared(XMPPClient.ConnectionError error, string window, string button, string text)
+    [InlineData(XMPPClient.ConnectionError.ConnStreamError, "KickoutWindowPanel", "ConfirmBtn", "你的账号在其他设备登录，请重新登录~！", true)]
+    public void ConnectionLossWindowLeadsBackToLoginWithTheSavedLoginCleared(XMPPClient.ConnectionError error, string window, string button, string text, bool kickedFromARoom = false)
     {
         World.Reset();
+        HallPanels.Register();
         World.LoggedIn();
+        if (kickedFromARoom)
+        {
+            GameObject.Find("Canvas/PanelBottom/UIHomePanel").GetComponent<UIHomePanelController>()._quickStartBtn.onClick.Invoke();
+            World.Until(() => GameDefaultManager.room != null && Canvas.PanelPopupTip.transform.Find("LoadingPanel") == null, "the room");
+            EngineHost.Frames(2);
+            World.xmppTestKick(GameDefaultManager.room.config.roomname, "conference", GlobalListener.Instance.UserModel.userid, "");
+            World.Until(() => Popup<KickoutWindowController>("KickoutWindowPanel") != null, "the room's kickout window");
+            Popup<KickoutWindowController>("KickoutWindowPanel")._confirmBtn.onClick.Invoke();
+            World.Until(() => Popup<KickoutWindowController>("KickoutWindowPanel") == null, "the window closed");
+        }
 
         EndConnection(error);
 
@@ -42,6 +58,8 @@ public class ConnectionTests
         EngineHost.Frames(10);
         Assert.Equal("login_scene", World.Scene);
         Assert.False(GlobalListener.Instance.client.isconnected);
+        Assert.False(Hooked<UIConfirmWindowController>("_confirmBtnOnClick") || Hooked<KickoutWindowController>("_confirmBtnOnClick"),
+            "a closed window's handler is left to run at the next window's confirm");
     }
 
     [Fact]

@@ -126,6 +126,8 @@ public static class GameBoard
                 Scenes.Child<CanvasGroup>(list.gameObject, "CardList");
                 list.transform.localPosition = new Vector3(0, -950, 0);
             }
+            (ctl._roleCardList, ctl._roleCardListScript) = (role.gameObject, role);
+            (ctl._innocentCardList, ctl._innocentCardListScript) = (innocent.gameObject, innocent);
             ctl._hideRoleCardListBtn = Scenes.Child<Button>(go, "HideRoleCardListBtn");
             ctl._showRoleCardListBtn = Scenes.Child<Button>(go, "ShowRoleCardListBtn");
             ctl._hideRoleCardListBtn.gameObject.SetActive(false);
@@ -358,16 +360,16 @@ public static class GameBoard
 
     /// <summary>A player's click: a Button (if interactable) or a piece (pointer down and up on its trigger). Refused
     /// (false) when the target is hidden, under a CanvasGroup that blocks no raycasts, or under an active cover above
-    /// its own layer (an open popup window, PanelMask, PanelCanoperate), as the screen would refuse it.</summary>
+    /// its own layer (PanelMask, an open popup window, PanelCanoperate), as the screen would refuse it.</summary>
     public static bool Click(Component target)
     {
         if (!target.gameObject.activeInHierarchy) return false;
         for (var t = target.transform; t != null; t = t.parent)
             if (t.GetComponent<CanvasGroup>() is CanvasGroup g && !g.blocksRaycasts) return false;
         var canvas = PanelMainUIController.Instance;
-        var layers = new[] { canvas.PanelBottom, canvas.PanelTop, canvas.PanelPopupWindow, canvas.PanelMask, canvas.PanelCanoperate };
+        var layers = new[] { canvas.PanelBottom, canvas.PanelTop, canvas.PanelMask, canvas.PanelPopupWindow, canvas.PanelCanoperate };
         int own = Array.FindIndex(layers, l => Under(target.transform, l.transform));
-        for (int i = own + 1; i < layers.Length; i++) if (layers[i].activeSelf && (i == 2 ? layers[i].transform.childCount > 0 : i > 2)) return false;
+        for (int i = own + 1; i < layers.Length; i++) if (layers[i].activeSelf && i > 1 && (i != 3 || layers[i].transform.childCount > 0)) return false;
         if (target.GetComponent<Button>() is Button b && !(target is ChessUnit))
         {
             if (!b.IsInteractable()) return false;

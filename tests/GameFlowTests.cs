@@ -155,7 +155,11 @@ public class GameFlowTests
 
     static GameOptionsPanelController Options()
     {
-        Assert.True(G.Click(G.RightBar.Find("SettingBtn").GetComponent<Button>()));
+        if (G.Masked)
+            EngineHost.PressKey(KeyCode.Escape); // the settings button lies under the mask
+        else
+            Assert.True(G.Click(G.RightBar.Find("SettingBtn").GetComponent<Button>()));
+        EngineHost.Frame();
         var options = PanelMainUIController.Instance.PanelPopupWindow.transform.Find("GameOptionsPanel").GetComponent<GameOptionsPanelController>();
         EngineHost.Frames(2);
         Assert.True(G.Click(options._giveUpBtn));
@@ -164,10 +168,14 @@ public class GameFlowTests
         return options;
     }
 
-    [Fact]
-    public void GiveUpSendsPlayerGiveUp()
+    /// <summary>Either player gives up: the detective in his turn, or Jack waiting under the mask.</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void GiveUpSendsPlayerGiveUp(bool iAmJack)
     {
-        Play(false, K.Jeremy_Bert);
+        Play(iAmJack, K.Jeremy_Bert);
+        Assert.Equal(iAmJack, G.Masked);
         var options = Options();
         Assert.True(G.Click(Confirm._confirmBtn));
         World.Until(() => G.Sent("player_give_up").Count == 1 && options == null, "player_give_up");
@@ -213,20 +221,28 @@ public class GameFlowTests
         Assert.Equal(text, picture.Find("EndText(Clone)").GetComponent<Text>().text ?? "");
     }
 
-    [Fact]
-    public void GameEndConfirmRefreshesBothPlayersAndReturnsToTheRoom()
+    /// <summary>The game ends with Jack, the player, waiting under the mask; Confirm, or the back key, leads back.</summary>
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void GameEndConfirmRefreshesBothPlayersAndReturnsToTheRoom(bool backKey)
     {
         World.Reset();
         HallPanels.Register();
         G.Start();
         G.Roles(true, K.John_Smith);
+        G.Deal();
+        Assert.True(G.Masked);
         G.Server.Send(G.Msg("game_end", G.Opponent, ("winner", 0), ("overtype", 0)));
-        World.Until(() => EndPanel != null, "the end panel");
+        World.Until(() => EndPanel != null && EndPanel.localScale == Vector3.one, "the end panel");
         using (var http = new System.Net.Http.HttpClient())
             http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, WebManager.ServerUrl + "user/update")
             { Content = new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { ["userid"] = G.Opponent, ["nickname"] = "Bobby" }) });
 
-        Assert.True(G.Click(EndPanel.Find("Confirmbtn").GetComponent<Button>()));
+        if (backKey)
+            EngineHost.PressKey(KeyCode.Escape);
+        else
+            Assert.True(G.Click(EndPanel.Find("Confirmbtn").GetComponent<Button>()));
         World.Until(() => World.Scene == "hall_scene" && PanelMainUIController.Instance.PanelBottom.transform.Find("UIRoomPanel") != null, "the room");
         Assert.Equal((string)G.Server.WaitFor("request_userinfo")["userid"], G.Me);
         Assert.Equal("Bobby", GameDefaultManager._otherPlayerModel.nickname);

@@ -80,9 +80,12 @@ public class GameTests
         Assert.Equal(8, roundCards.childCount);
         Assert.Equal("警探方请选择一张要执行动作的角色", Title(G.Cards._roleCardList));
         Assert.False(G.Masked);
+        var list = G.Cards._roleCardList.transform;
+        Assert.True(list.localPosition == Vector3.zero);
 
         Assert.True(G.Click(G.RoleCardFront(K.Miss_Stealthy)));
         G.Idle();
+        Assert.True(list.localPosition == new Vector3(0, -950, 0), "the list slides away after the pick");
         Assert.Equal((int)K.Miss_Stealthy, (int)G.Sent("player_choosed_card").Single()["player_choosed_card"]);
         Assert.Contains("警探", G.RoleCardFront(K.Miss_Stealthy).transform.Find("Image/Text").GetComponent<Text>().text);
         Assert.Equal("Miss_Stealthy", roundCards.GetChild(0).name);
@@ -101,6 +104,7 @@ public class GameTests
         Assert.Same(G.JackGreen, round.GetChild(1).GetComponent<Image>().sprite);
         Assert.Same(G.PoliceBlue, round.GetChild(0).GetComponent<Image>().sprite);
         Assert.Equal("杰克方请选择一张要执行动作的角色", Title(G.Cards._roleCardList));
+        Assert.True(list.localPosition == Vector3.zero, "the list is shown again for the next pick");
         Assert.True(G.Masked);
         Assert.False(G.Click(G.RoleCardFront(K.John_Smith)));
     }

@@ -129,6 +129,26 @@ public class HallTests
     }
 
     [Fact]
+    public void AFailedRobotRoomLeavesTheNextQuickStartOrdinary()
+    {
+        LoggedIn();
+        string url = WebManager.ServerUrl;
+        WebManager.ServerUrl = "http://127.0.0.1:1/"; // nothing listens there
+        Home._vSRobotBtn.onClick.Invoke();
+        EngineHost.Frame();
+        World.Until(() => !Loading, "the failed request");
+        Assert.Null(RoomPanel);
+
+        WebManager.ServerUrl = url;
+        Home._quickStartBtn.onClick.Invoke();
+        World.Until(() => RoomPanel != null && !Loading, "the room");
+        EngineHost.Frames(2);
+        Assert.True(Obj("CenterObj/ChangeRoomBtn").activeSelf);
+        Assert.True(Obj("CenterObj/InviteBtn").activeSelf);
+        Assert.False(GlobalListener.Instance.isInRobotRoom);
+    }
+
+    [Fact]
     public void HallListsRoomsInRowsOfThreePageByPage()
     {
         var web = LoggedIn();
@@ -355,18 +375,28 @@ public class HallTests
         World.Until(() => left.Contains(MyId), "the server told that I left");
     }
 
+    /// <summary>Kicked from the room, then from the next room the player enters.</summary>
     [Fact]
     public void KickFromTheRoomShowsTheKickoutWindow()
     {
         var (server, room, bobId) = InRoom();
-        World.xmppTestKick(room, "conference", MyId, "违规");
-
         var popup = PanelMainUIController.Instance.PanelPopupWindow.transform;
-        World.Until(() => popup.Find("KickoutWindowPanel") != null, "the kickout window");
-        var window = popup.Find("KickoutWindowPanel").GetComponent<KickoutWindowController>();
-        Assert.Equal("你被踢出房间 违规", window._labelText.text);
-        window._confirmBtn.onClick.Invoke();
-        World.Until(() => RoomPanel == null, "the room panel closed");
-        Assert.Null(GameDefaultManager.room);
+        for (int kick = 0; kick < 2; kick++)
+        {
+            if (kick == 1)
+            {
+                Home._quickStartBtn.onClick.Invoke();
+                World.Until(() => RoomPanel != null && !Loading, "the next room");
+                EngineHost.Frames(2);
+            }
+            World.xmppTestKick(GameDefaultManager.room.config.roomname, "conference", MyId, "违规");
+
+            World.Until(() => popup.Find("KickoutWindowPanel") != null, "the kickout window");
+            var window = popup.Find("KickoutWindowPanel").GetComponent<KickoutWindowController>();
+            Assert.Equal("你被踢出房间 违规", window._labelText.text);
+            window._confirmBtn.onClick.Invoke();
+            World.Until(() => RoomPanel == null && popup.Find("KickoutWindowPanel") == null, "the room panel closed");
+            Assert.Null(GameDefaultManager.room);
+        }
     }
 }

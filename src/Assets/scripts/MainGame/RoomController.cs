@@ -465,6 +465,7 @@ public class RoomController : MonoBehaviour
 
     private void BeKick_KickoutWindowConfirmBtnOnClickCallBack()
     {
+        KickoutWindowController._confirmBtnOnClick -= BeKick_KickoutWindowConfirmBtnOnClickCallBack;
         GlobalListener.Instance.isInRobotRoom = false;
         GameDefaultManager.room.beKickCallback -= BeKickCallback;
         GameDefaultManager.room = null;

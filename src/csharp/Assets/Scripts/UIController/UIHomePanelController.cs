@@ -126,6 +126,7 @@ public class UIHomePanelController : MonoBehaviour
 
     public void CreateRobotRoomFail()
     {
+        WebManager.Instance.isCreateRobotRoom = false;
     }
 
 

@@ -206,6 +206,7 @@ public class GlobalListener : MonoBehaviour,SMSSDKHandler {
 
 	void UIConfirmWindowCancelCallBack() {
 		UIConfirmWindowController._cancelBtnOnClick -= UIConfirmWindowCancelCallBack;
+		UIConfirmWindowController._confirmBtnOnClick -= UIConfirmWindowConfirmCallBack;
 		GameMainLogic.QuitGameClearData ();
 	}
 	/// <summary>
