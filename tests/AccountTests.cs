@@ -65,24 +65,29 @@ public class AccountTests
         return Find<T>("PanelPopupWindow/" + panel);
     }
 
-    static UISetNicknameController WechatAuthorised()
+    /// <summary>The sign-in SDK's answer for a new account: WeChat's user info, or QQ's with the account in its auth info.</summary>
+    static UISetNicknameController Authorised(PlatformType type = PlatformType.WeChat, string userId = "wx-union-7", string logintype = "2")
     {
         AtLoginScreen();
         Assert.False(Screen._QQLoginBtn.gameObject.activeSelf);
         Assert.False(Screen._WechatLoginBtn.gameObject.activeSelf);
-        Screen._ssdk.showUserHandler(1, ResponseState.SimpleResponse, PlatformType.WeChat,
-            new Hashtable { ["unionid"] = "wx-union-7", ["nickname"] = "微信华生" });
+        if (type == PlatformType.QQ)
+            Screen._ssdk.SetAuthInfo(type, new Hashtable { ["userID"] = userId, ["userName"] = "华生" });
+        Screen._ssdk.showUserHandler(1, ResponseState.SimpleResponse, type, type == PlatformType.QQ
+            ? new Hashtable { ["nickname"] = "华生" } : new Hashtable { ["unionid"] = userId, ["nickname"] = "华生" });
         World.Until(() => Find<UISetNicknameController>("PanelPopupWindow/UISetNicknamePanel") != null, "the set-nickname window");
         EngineHost.Frames(2);
-        Assert.Equal("2", PlayerPrefs.GetString("logintype"));
+        Assert.Equal(logintype, PlayerPrefs.GetString("logintype"));
         return Find<UISetNicknameController>("PanelPopupWindow/UISetNicknamePanel");
     }
 
-    [Fact]
-    public void WechatFirstLoginSetsTheNicknameAndConnects()
+    [Theory]
+    [InlineData(PlatformType.WeChat, "wx-union-7", "2")]
+    [InlineData(PlatformType.QQ, "qq-open-9", "3")]
+    public void ThirdPartyFirstLoginSetsTheNicknameAndConnects(PlatformType type, string userId, string logintype)
     {
-        var window = WechatAuthorised();
-        Assert.Equal("微信华生", window._nicknameField.text);
+        var window = Authorised(type, userId, logintype);
+        Assert.Equal("华生", window._nicknameField.text);
         window._nicknameField.text = "Watson";
         Click(window._confirmBtn);
 
@@ -90,13 +95,13 @@ public class AccountTests
         EngineHost.Frame();
         Assert.Equal("Watson", Home._userNameTxt.text);
         Assert.True(GlobalListener.Instance.client.isconnected);
-        Assert.Equal("wx-union-7", PlayerPrefs.GetString("login_user_name"));
+        Assert.Equal(userId, PlayerPrefs.GetString("login_user_name"));
     }
 
     [Fact]
     public void EmptyNicknameShowsAMessageAndSendsNothing()
     {
-        var window = WechatAuthorised();
+        var window = Authorised();
         window._nicknameField.text = "";
         Click(window._confirmBtn);
         EngineHost.Frames(10);
@@ -377,10 +382,14 @@ public class AccountTests
         World.Until(() => !client.isconnected, "the connection closed");
     }
 
+    /// <summary>Jack: 2 won, 1 lost; detective: none.</summary>
     [Fact]
-    public void UserInfoShowsTheUserWithNoGamesPlayed()
+    public void UserInfoShowsTheUserWithTheGamesPlayed()
     {
-        InHall();
+        var server = InHall();
+        foreach (bool won in new[] { true, true, false })
+            server.RecordGame(GlobalListener.Instance.UserModel.userid, true, won);
+        LogOutAndIn("alice", "secret");
         var head = Home._userHeadIconImage.gameObject.AddComponent<Button>();
         head.onClick.AddListener(Home.UserHeadIconClick);
         Click(head);
@@ -388,7 +397,7 @@ public class AccountTests
         var info = Find<UserInfoPanelController>("PanelPopupWindow/UserInfoPanel");
         var shown = new[] { info._userNameTxt, info._userLevelTxt, info._accountTxt, info._experienceTxt, info._totalPlayTxt,
             info._jackPlayTxt, info._jackRateTxt, info._detectivePlayTxt, info._detectiveRateTxt };
-        Assert.Equal(new[] { "Alice", "LV.1", GlobalListener.Instance.UserModel.userid, "0", "0", "0", "0%", "0", "0%" },
+        Assert.Equal(new[] { "Alice", "LV.1", GlobalListener.Instance.UserModel.userid, "0", "3", "3", "66%", "0", "0%" },
             System.Array.ConvertAll(shown, t => t.text));
         Assert.True(PanelMainUIController.Instance.PanelPopupWindow.activeSelf);
         Click(info._closeBtn);

@@ -51,10 +51,10 @@ namespace LitJson
             return _array;
         }
 
-        /// <summary>Object member; a missing key reads as null. Setting on a fresh JsonData makes it an object.</summary>
+        /// <summary>Object member; a missing key throws KeyNotFoundException. Setting on a fresh JsonData makes it an object.</summary>
         public JsonData this[string key]
         {
-            get => AsObject().TryGetValue(key, out JsonData v) ? v : null;
+            get => AsObject()[key];
             set => AsObject()[key] = value;
         }
 

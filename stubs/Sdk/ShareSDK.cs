@@ -1,6 +1,8 @@
 // Stand-in for the QQ/WeChat sign-in SDK (cn.sharesdk.unity3d): neither app is installed on this "phone", so
 // IsClientValid is false and GetUserInfo answers showUserHandler with ResponseState.Fail on the next frame.
+// GetAuthInfo is empty unless a test's own SetAuthInfo call gave the platform an account.
 using System.Collections;
+using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 
@@ -35,6 +37,13 @@ namespace cn.sharesdk.unity3d
             return reqID;
         }
 
-        public Hashtable GetAuthInfo(PlatformType type) { return new Hashtable(); }
+        private readonly Dictionary<PlatformType, Hashtable> _authInfo = new Dictionary<PlatformType, Hashtable>();
+
+        public void SetAuthInfo(PlatformType type, Hashtable authInfo) { _authInfo[type] = authInfo; }
+
+        public Hashtable GetAuthInfo(PlatformType type)
+        {
+            return _authInfo.TryGetValue(type, out Hashtable authInfo) ? authInfo : new Hashtable();
+        }
     }
 }

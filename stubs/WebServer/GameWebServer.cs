@@ -77,6 +77,21 @@ public class GameWebServer
         }
     }
 
+    /// <summary>A finished game's result for a player, on Jack's side or the detective's, as the game's server records it.</summary>
+    public void RecordGame(string userId, bool asJack, bool won)
+    {
+        lock (_lock)
+        {
+            User user = _users.Find(u => u.Id == userId);
+            if (asJack)
+            {
+                if (won) user.WinJack++; else user.LoseJack++;
+            }
+            else if (won) user.WinPolice++;
+            else user.LosePolice++;
+        }
+    }
+
     async Task Loop()
     {
         while (_listener.IsListening)
