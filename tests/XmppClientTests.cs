@@ -119,6 +119,10 @@ public class XmppClientTests
         var late = Room("102", "1", events);
         late.join(jack, 1);
         World.Until(() => events.Contains("1 failed StanzaErrorJoinTimeout"), "the join timeout");
+        // the library forgets the room just after reporting the failure: the late answer must come after that
+        var rooms = (System.Collections.IDictionary)typeof(GlobalListener).Assembly.GetType("XMPP.XMPPBridge")
+            .GetField("rooms", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+        World.Until(() => !rooms.Contains(jack.identifier), "the room forgotten");
         gate.Set();
         EngineHost.RunUntil(() => false, 0.5f);
 
