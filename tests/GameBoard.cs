@@ -367,9 +367,11 @@ public static class GameBoard
         for (var t = target.transform; t != null; t = t.parent)
             if (t.GetComponent<CanvasGroup>() is CanvasGroup g && !g.blocksRaycasts) return false;
         var canvas = PanelMainUIController.Instance;
-        var layers = new[] { canvas.PanelBottom, canvas.PanelTop, canvas.PanelMask, canvas.PanelPopupWindow, canvas.PanelCanoperate };
+        var layers = new[] { canvas.PanelBottom, canvas.PanelTop, canvas.PanelMask, canvas.PanelPopupWindow, canvas.PanelCanoperate }
+            .OrderBy(l => l.transform.GetSiblingIndex()).ToArray(); // as the canvas stacks them
         int own = Array.FindIndex(layers, l => Under(target.transform, l.transform));
-        for (int i = own + 1; i < layers.Length; i++) if (layers[i].activeSelf && i > 1 && (i != 3 || layers[i].transform.childCount > 0)) return false;
+        foreach (var cover in layers.Skip(own + 1))
+            if (cover.activeSelf && cover != canvas.PanelTop && (cover != canvas.PanelPopupWindow || cover.transform.childCount > 0)) return false;
         if (target.GetComponent<Button>() is Button b && !(target is ChessUnit))
         {
             if (!b.IsInteractable()) return false;

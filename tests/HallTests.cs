@@ -381,16 +381,9 @@ public class HallTests
     {
         var (server, room, bobId) = InRoom();
         var popup = PanelMainUIController.Instance.PanelPopupWindow.transform;
-        for (int kick = 0; kick < 2; kick++)
+        void KickedAndConfirmed()
         {
-            if (kick == 1)
-            {
-                Home._quickStartBtn.onClick.Invoke();
-                World.Until(() => RoomPanel != null && !Loading, "the next room");
-                EngineHost.Frames(2);
-            }
             World.xmppTestKick(GameDefaultManager.room.config.roomname, "conference", MyId, "违规");
-
             World.Until(() => popup.Find("KickoutWindowPanel") != null, "the kickout window");
             var window = popup.Find("KickoutWindowPanel").GetComponent<KickoutWindowController>();
             Assert.Equal("你被踢出房间 违规", window._labelText.text);
@@ -398,5 +391,11 @@ public class HallTests
             World.Until(() => RoomPanel == null && popup.Find("KickoutWindowPanel") == null, "the room panel closed");
             Assert.Null(GameDefaultManager.room);
         }
+
+        KickedAndConfirmed();
+        Home._quickStartBtn.onClick.Invoke();
+        World.Until(() => RoomPanel != null && !Loading, "the next room");
+        EngineHost.Frames(2);
+        KickedAndConfirmed();
     }
 }
