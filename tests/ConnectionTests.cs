@@ -119,6 +119,32 @@ public class ConnectionTests
     }
 
     [Fact]
+    public void AfterTheGameAReconnectLeavesThePlayerInTheRoom()
+    {
+        World.Reset();
+        HallPanels.Register();
+        GameBoard.Start();
+        GameBoard.Roles(true, ChessUnitKind.John_Smith);
+        GameBoard.Server.Send(GameBoard.Msg("game_end", GameBoard.Opponent, ("winner", 0), ("overtype", 0)));
+        World.Until(() => Popup<UIEndGamePanel>("UIEndGamePanel")?.transform.localScale == Vector3.one, "the end panel");
+        Assert.True(GameBoard.Click(Popup<UIEndGamePanel>("UIEndGamePanel").transform.Find("Confirmbtn").GetComponent<Button>()));
+        World.Until(() => World.Scene == "hall_scene" && Canvas.PanelBottom.transform.Find("UIRoomPanel") != null, "the room");
+        var left = new List<string>();
+        GameBoard.Server.Room.memberLeaveCallback = (r, nick) => left.Add(nick);
+
+        World.xmppTestReconnect(GlobalListener.Instance.client.identifier);
+
+        World.Until(() => World.Toasts().Contains("重新连接成功"), "the reconnected message");
+        for (int i = 0; i < 60; i++) // 2 s, past the 1.5 s a game waits before it joins again, with time for the room's answers
+        {
+            System.Threading.Thread.Sleep(10);
+            EngineHost.Frame();
+        }
+        Assert.Empty(left);
+        Assert.Null(Canvas.PanelPopupTip.transform.Find("LoadingPanel"));
+    }
+
+    [Fact]
     public void BackKeyClosesTheTopPanel()
     {
         World.Reset();

@@ -62,7 +62,7 @@ public class ControlsTests
         Assert.Null(Popup("UIConfirmWindowPanel"));
         Assert.Equal((confirm ? 1 : 0, confirm ? 0 : 1), (confirmed, cancelled));
         if (withPanel) Assert.Equal(confirm, panel == null);
-        if (!withPanel || !confirm) Assert.False(main.PanelPopupWindow.activeSelf);
+        Assert.Equal(withPanel && !confirm, main.PanelPopupWindow.activeSelf); // hidden once no popup is left open
     }
 
     [Fact]
@@ -358,6 +358,8 @@ public class ControlsTests
         Assert.Equal(new[] { "Alice: 你好", "Bob: 开始吧" }, lines);
 
         var button = chat.transform.Find("BackgroundImage/MovingPanelBtn").GetComponent<Button>();
+        button.onClick.Invoke();
+        Seconds(0.2f); // a second click while it slides is ignored
         Assert.Equal("<<", Slide(button));
         Assert.Equal(450f, chat.transform.localPosition.x);
         Assert.Equal(">>", Slide(button));
@@ -390,6 +392,8 @@ public class ControlsTests
         var friends = UIFriendPanelController.Instance;
         EngineHost.Frame();
         var button = friends._movingPanelBtn;
+        button.onClick.Invoke();
+        Seconds(0.2f); // a second click while it slides is ignored
         Assert.Equal(">>", Slide(button));
         Assert.Equal(-320f, friends.transform.localPosition.x);
         Assert.Equal("<<", Slide(button));

@@ -250,6 +250,27 @@ public class GameFlowTests
         Assert.Null(PanelMainUIController.Instance.PanelPopupTip.transform.Find("LoadingPanel"));
     }
 
+    /// <summary>Both refreshes fail in the same frame (the web server out of reach): the panel closes once.</summary>
+    [Fact]
+    public void GameEndConfirmWithBothRefreshesFailedReturnsToTheRoomOnce()
+    {
+        World.Reset();
+        HallPanels.Register();
+        G.Start();
+        G.Roles(true, K.John_Smith);
+        G.Server.Send(G.Msg("game_end", G.Opponent, ("winner", 0), ("overtype", 0)));
+        World.Until(() => EndPanel != null && EndPanel.localScale == Vector3.one, "the end panel");
+        int closed = 0;
+        UIEndGamePanel._confirmBtnOnClick += () => closed++;
+        string url = WebManager.ServerUrl;
+        WebManager.ServerUrl = "http://127.0.0.1:1/"; // nothing listens there
+        Assert.True(G.Click(EndPanel.Find("Confirmbtn").GetComponent<Button>()));
+        System.Threading.Thread.Sleep(500); // both answers are in before the next frame
+        WebManager.ServerUrl = url;
+        World.Until(() => World.Scene == "hall_scene" && PanelMainUIController.Instance.PanelBottom.transform.Find("UIRoomPanel") != null, "the room");
+        Assert.Equal(1, closed);
+    }
+
     /// <summary>The server's gameinfo after a reconnect: every piece where the server says, the rest as given.</summary>
     static void Resume(bool iAmJack, int day, int round, int status, params (string key, object value)[] fields)
     {

@@ -152,8 +152,12 @@ public class HallTests
     public void HallListsRoomsInRowsOfThreePageByPage()
     {
         var web = LoggedIn();
+        var users = new List<string>();
         for (int i = 0; i < 14; i++)
-            Post("room/create", "userid", web.AddUser("u" + i, "pw", "U" + i), "roomtitle", "T" + i, "roomtime", "45", "isbot", "0");
+        {
+            users.Add(web.AddUser("u" + i, "pw", "U" + i));
+            Post("room/create", "userid", users[i], "roomtitle", "T" + i, "roomtime", "45", "isbot", "0");
+        }
         OpenHall();
 
         var rows = Rows();
@@ -173,6 +177,11 @@ public class HallTests
 
         Drag(-2000);
         World.Until(() => Rows().Count == 4, "page 1 reloaded");
+
+        foreach (string user in users) // each leaves his table for a robot one: no table is listed
+            Post("room/create", "userid", user, "roomtitle", "Bot", "roomtime", "45", "isbot", "1");
+        Drag(-2000);
+        World.Until(() => Rows().Count == 0, "the emptied list");
     }
 
     [Fact]
@@ -185,8 +194,17 @@ public class HallTests
         var panel = PanelMainUIController.Instance.PanelPopupWindow.transform.Find("UICreatRoomPanel").GetComponent<UICreatRoomPanelController>();
         panel._roomNameInput.text = "Baker St 1";
         panel._roundToggleGruop.transform.Find("Toggle2").GetComponent<Toggle>().isOn = true;
+        string url = WebManager.ServerUrl;
+        WebManager.ServerUrl = "http://127.0.0.1:1/"; // nothing listens there: the first try fails
         panel._creatBtn.onClick.Invoke();
+        EngineHost.Frame();
+        World.Until(() => !Loading, "the failed request");
+        EngineHost.Frames(10);
+        Assert.Equal(Vector3.one, panel.transform.localScale);
+        Assert.True(panel._creatBtn.interactable);
 
+        WebManager.ServerUrl = url;
+        panel._creatBtn.onClick.Invoke();
         World.Until(() => RoomPanel != null && !Loading, "the new room");
         EngineHost.Frames(2);
         Assert.Equal("房间名称：BakerSt1", Txt("UpBorderImage/RoomInfo/RoomTitle").text);

@@ -95,6 +95,45 @@ public class StartAndLoginTests
         Assert.False(PlayerPrefs.HasKey("login_password"));
     }
 
+    [Fact]
+    public void AnErrorPageFromTheServerClosesTheSpinnerAndKeepsTheLoginScreen()
+    {
+        World.Reset();
+        World.Server().AddUser("alice", "secret", "Alice");
+        World.StartGame();
+        World.Until(() => !WebManager.Instance.IsFirstStartApp, "the system config");
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        using var gateway = new System.Net.HttpListener(); // a proxy in front of the server that answers 502 with a page
+        gateway.Prefixes.Add(url);
+        gateway.Start();
+        bool answered = false;
+        gateway.GetContextAsync().ContinueWith(t =>
+        {
+            t.Result.Response.StatusCode = 502;
+            t.Result.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("<html><body>502 Bad Gateway</body></html>"));
+            t.Result.Response.Close();
+            answered = true;
+        });
+        WebManager.ServerUrl = url;
+
+        Screen._UserNameInput.text = "alice";
+        Screen._PasswordInput.text = "secret";
+        Screen._loginBtn.onClick.Invoke();
+
+        World.Until(() => answered, "the error page");
+        for (int i = 0; i < 100 && GameObject.Find("Canvas/PanelPopupTip/LoadingPanel") != null; i++)
+        {
+            System.Threading.Thread.Sleep(10);
+            EngineHost.Frame();
+        }
+        Assert.Null(GameObject.Find("Canvas/PanelPopupTip/LoadingPanel"));
+        Assert.Equal("login_scene", World.Scene);
+        Assert.Null(GlobalListener.Instance.client);
+    }
+
     [Theory]
     [InlineData("", "secret", "请输入用户名")]
     [InlineData("alice", "", "请输入密码")]

@@ -28,6 +28,9 @@ namespace DG.Tweening
             _tweens.Clear();
         }
 
+        /// <summary>Whether a tween on the target is alive (not yet completed or killed).</summary>
+        public static bool IsTweening(object targetOrId) => _tweens.Exists(t => ReferenceEquals(t._target, targetOrId) && !t._killed);
+
         internal static T Add<T>(T tween) where T : Tween { _tweens.Add(tween); return tween; }
 
         internal static void Remove(Tween tween) => _tweens.Remove(tween);

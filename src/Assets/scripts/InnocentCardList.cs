@@ -63,7 +63,7 @@ public class InnocentCardList : MonoBehaviour {
 					SetCardListBlocksRaycasts(true);
 				}else{
 					titletext.GetComponent<Text>().text = "对手正在选择中......";
-					SetCardListBlocksRaycasts(true);
+					SetCardListBlocksRaycasts(false);
 				}
 			break;
 			case CMD.holmes_choose_innocent:

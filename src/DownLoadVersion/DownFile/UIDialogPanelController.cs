@@ -64,6 +64,10 @@ public class UIDialogPanelController : UIControllerBase
     {
         _movingPanelBtn.onClick.AddListener(delegate ()
         {
+            if (DOTween.IsTweening(transform))
+            {
+                return;
+            }
             if (_panelIsShowing)
             {
                 PanelMoveBack();
@@ -234,8 +238,8 @@ public class UIDialogPanelController : UIControllerBase
 
         if (_downItem.transform.position.y < _downEdge)
         {
-                _downStack.Push(_upItem);
-            _upItem.SetActive(false);
+                _downStack.Push(_downItem);
+            _downItem.SetActive(false);
 
             _itemList.RemoveAt(_itemList.Count - 1);
 

@@ -161,6 +161,8 @@ public class UIEndGamePanel : MonoBehaviour
     {
         SoundManager.instance.PlayExfSound(SoundType.btn_click);
         PanelMainUIController.Instance.ShowUILoading();
+        _playerAInfoUpdated = false;
+        _playerBInfoUpdated = false;
         WWWForm newForm = new WWWForm();
         newForm.AddField("userid", GameDefaultManager._otherPlayerModel.userid);
         newForm.AddField("currentuserid", GlobalListener.Instance.UserModel.userid);
@@ -208,6 +210,7 @@ public class UIEndGamePanel : MonoBehaviour
     internal static void ReseiveUserInfoFail(JsonData jsonData)
     {
         PanelMainUIController.Instance.CloseUILoading();
+        Instance.transform.DOKill();
         Instance.transform.DOScale(0, 0.3f).SetUpdate(true).SetEase(Ease.InBack).OnComplete(
             () =>
             {

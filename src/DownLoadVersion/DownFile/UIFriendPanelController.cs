@@ -35,6 +35,10 @@ public class UIFriendPanelController : MonoBehaviour {
     {
         _movingPanelBtn.onClick.AddListener(delegate ()
         {
+            if (DOTween.IsTweening(transform))
+            {
+                return;
+            }
             if (_panelIsShowing)
             {
                 PanelMoveBack();

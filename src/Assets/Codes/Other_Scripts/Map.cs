@@ -1441,6 +1441,8 @@ public class Map : MonoBehaviour
         DOTween.Clear();
         //特殊效果消息监听回调
         GlobalListener._receiveMessageInGame -= new GlobalListener.ReceiveMessageInGame(ReceiveMessageInGame);
+        GlobalListener._reConnected -= new GlobalListener.ReConnected(Reconnected);
+        GlobalListener._reConnecting -= new GlobalListener.ReConnecting(Reconnecting);
         if (GameDefaultManager.room != null)
         {
             GameDefaultManager.room.beKickCallback -= new XMPPRoom.RoomBeKickCallback(BeKickCallback);

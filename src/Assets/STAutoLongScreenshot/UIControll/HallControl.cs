@@ -105,6 +105,7 @@ public class HallControl : UIControllerBase, ITableViewDataSource, ITableViewDel
 		{
 			_canBeLoadMore = true;
 			RoomListData = null;
+			tableView.ReloadData();
 		}
 
 		HallData hallData = JsonMapper.ToObject<HallData>(JsonMapper.ToJson(data));

@@ -139,7 +139,7 @@ public class WebManager
 
         JsonData jsonData;
         NetResult netResult;
-        if (request.isNetworkError)
+        if (request.isNetworkError || request.isHttpError)
         {
             Debug.Log(path + " 网络错误: " + request.error);
             jsonData = new JsonData() { ["message"] = request.error };

@@ -146,15 +146,18 @@ public class UIConfirmWindowController : UIControllerBase
         {
             if (panel == null)
             {
-                Destroy(gameObject);
-                PanelMainUIController.Instance.PanelPopupWindow.SetActive(false);
+                DestroyImmediate(gameObject);
+                if (PanelMainUIController.Instance.PanelPopupWindow.transform.childCount == 0)
+                {
+                    PanelMainUIController.Instance.PanelPopupWindow.SetActive(false);
+                }
             }
             else
             {
                 panel.transform.DOScale(0, .3f).SetEase(Ease.Linear).SetUpdate(true).OnComplete(() =>
                 {
-                    Destroy(gameObject);
-                    Destroy(panel);
+                    DestroyImmediate(gameObject);
+                    DestroyImmediate(panel);
                     if (PanelMainUIController.Instance.PanelPopupWindow.transform.childCount == 0)
                     {
                         PanelMainUIController.Instance.PanelPopupWindow.SetActive(false);

@@ -181,6 +181,8 @@ public class UICreatRoomPanelController : MonoBehaviour
     public void CreateRoomFail()
     {
         PanelMainUIController.Instance.CloseUILoading();
+        transform.DOScale(Vector3.one, 0.2f);
+        _creatBtn.interactable = true;
     }
 
     private int GetRoundTime()

@@ -51,7 +51,6 @@ public class UIRegisterPanelController : MonoBehaviour
                     if (_instance == null)
                     {
                         GameObject go = PanelMainUIController.Instance.AddUI(PanelMainUIController.UILayer.L_PopupWindow, "UIRegisterPanel", 101);
-                        PanelMainUIController.Instance.AddUI(PanelMainUIController.UILayer.L_PopupWindow, "UIRegisterPanel", 101);
                         PanelMainUIController.Instance.PanelPopupWindow.SetActive(true);
                         _instance = go.GetComponent<UIRegisterPanelController>();
                     }
