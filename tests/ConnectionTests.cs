@@ -125,9 +125,7 @@ public class ConnectionTests
         HallPanels.Register();
         GameBoard.Start();
         GameBoard.Roles(true, ChessUnitKind.John_Smith);
-        GameBoard.Server.Send(GameBoard.Msg("game_end", GameBoard.Opponent, ("winner", 0), ("overtype", 0)));
-        World.Until(() => Popup<UIEndGamePanel>("UIEndGamePanel")?.transform.localScale == Vector3.one, "the end panel");
-        Assert.True(GameBoard.Click(Popup<UIEndGamePanel>("UIEndGamePanel").transform.Find("Confirmbtn").GetComponent<Button>()));
+        Assert.True(GameBoard.Click(GameBoard.EndGame().Find("Confirmbtn").GetComponent<Button>()));
         World.Until(() => World.Scene == "hall_scene" && Canvas.PanelBottom.transform.Find("UIRoomPanel") != null, "the room");
         var left = new List<string>();
         GameBoard.Server.Room.memberLeaveCallback = (r, nick) => left.Add(nick);

@@ -318,6 +318,15 @@ public static class GameBoard
     public static Transform RightBar => Map._right_bar;
     public static bool Masked => PanelMainUIController.Instance.PanelMask.activeSelf;
 
+    /// <summary>The game's server ends the game (Jack escaped); returns the end panel once it is shown.</summary>
+    public static Transform EndGame()
+    {
+        Server.Send(Msg("game_end", Opponent, ("winner", 0), ("overtype", 0)));
+        var popups = PanelMainUIController.Instance.PanelPopupWindow.transform;
+        World.Until(() => popups.Find("UIEndGamePanel")?.localScale == Vector3.one, "the end panel");
+        return popups.Find("UIEndGamePanel");
+    }
+
     /// <summary>A room message of the game (msg_type 2) from <paramref name="userid"/>, as the server or a client sends it.</summary>
     public static JsonData Msg(string action, string userid, params (string key, object value)[] fields)
     {

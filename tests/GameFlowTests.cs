@@ -233,8 +233,7 @@ public class GameFlowTests
         G.Roles(true, K.John_Smith);
         G.Deal();
         Assert.True(G.Masked);
-        G.Server.Send(G.Msg("game_end", G.Opponent, ("winner", 0), ("overtype", 0)));
-        World.Until(() => EndPanel != null && EndPanel.localScale == Vector3.one, "the end panel");
+        G.EndGame();
         using (var http = new System.Net.Http.HttpClient())
             http.Send(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, WebManager.ServerUrl + "user/update")
             { Content = new System.Net.Http.FormUrlEncodedContent(new Dictionary<string, string> { ["userid"] = G.Opponent, ["nickname"] = "Bobby" }) });
@@ -258,13 +257,12 @@ public class GameFlowTests
         HallPanels.Register();
         G.Start();
         G.Roles(true, K.John_Smith);
-        G.Server.Send(G.Msg("game_end", G.Opponent, ("winner", 0), ("overtype", 0)));
-        World.Until(() => EndPanel != null && EndPanel.localScale == Vector3.one, "the end panel");
+        var end = G.EndGame();
         int closed = 0;
         UIEndGamePanel._confirmBtnOnClick += () => closed++;
         string url = WebManager.ServerUrl;
         WebManager.ServerUrl = "http://127.0.0.1:1/"; // nothing listens there
-        Assert.True(G.Click(EndPanel.Find("Confirmbtn").GetComponent<Button>()));
+        Assert.True(G.Click(end.Find("Confirmbtn").GetComponent<Button>()));
         System.Threading.Thread.Sleep(500); // both answers are in before the next frame
         WebManager.ServerUrl = url;
         World.Until(() => World.Scene == "hall_scene" && PanelMainUIController.Instance.PanelBottom.transform.Find("UIRoomPanel") != null, "the room");
@@ -371,6 +369,21 @@ public class GameFlowTests
         else
             Resume(iAmJack, 1, 1, (int)status, ("current_round_card", (int)card), ("route_form", routeForm), ("movenum", 1));
         Assert.Equal(shown, Shown());
+    }
+
+    [Fact]
+    public void GameinfoDuringJacksDrawTakesHisChoice()
+    {
+        World.Reset();
+        G.Start();
+        Resume(true, 1, 1, (int)ResetGame_Status.ChooseJackCard, ("jack_choose_card", ""), ("game_cards", ""));
+        G.Idle();
+        Assert.True(G.Click(G.InnocentBack(K.Jeremy_Bert)));
+        G.Idle();
+        Assert.Equal(K.Jeremy_Bert, G.State._jackChessUnitKind);
+        Assert.NotNull(G.LeftBar.Find("JackCard/JackRole/JackCard"));
+        G.Deal();
+        Assert.Equal(Vector3.zero, G.Cards._roleCardList.transform.localPosition);
     }
 
     [Fact]

@@ -635,6 +635,7 @@ public class MapUnit : MonoBehaviour {
         }
     }
     void CancelBtnClick() {
+        startTransform = null;
         UIConfirmWindowController._confirmBtnOnClick -= new UIConfirmWindowController.ConfirmBtnOnClick(ConfirmBtnClick);
         UIConfirmWindowController._cancelBtnOnClick -= new UIConfirmWindowController.CancelBtnOnClick(CancelBtnClick);
     }

@@ -303,8 +303,9 @@ public class Map : MonoBehaviour
                 break;
 
             case "jack_choose_card":
-                if (GameDefaultManager.Instance.CurrentDay == 1 && GameDefaultManager.Instance.CurrentRound == 1)
+                if (GameDefaultManager.Instance._jackChessUnitKind != ChessUnitKind.defaultKind)
                 {
+                    EndMessageExcute();
                     return;
                 }
                 SoundManager.instance.PlayExfSound(SoundType.choose_card);
