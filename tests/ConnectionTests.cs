@@ -133,11 +133,7 @@ public class ConnectionTests
         World.xmppTestReconnect(GlobalListener.Instance.client.identifier);
 
         World.Until(() => World.Toasts().Contains("重新连接成功"), "the reconnected message");
-        for (int i = 0; i < 60; i++) // 2 s, past the 1.5 s a game waits before it joins again, with time for the room's answers
-        {
-            System.Threading.Thread.Sleep(10);
-            EngineHost.Frame();
-        }
+        World.RealTimeFrames(60); // 2 s, past the 1.5 s a game waits before it joins again
         Assert.Empty(left);
         Assert.Null(Canvas.PanelPopupTip.transform.Find("LoadingPanel"));
     }

@@ -102,10 +102,7 @@ public class StartAndLoginTests
         World.Server().AddUser("alice", "secret", "Alice");
         World.StartGame();
         World.Until(() => !WebManager.Instance.IsFirstStartApp, "the system config");
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
-        probe.Stop();
+        string url = "http://127.0.0.1:" + World.FreePort() + "/";
         using var gateway = new System.Net.HttpListener(); // a proxy in front of the server that answers 502 with a page
         gateway.Prefixes.Add(url);
         gateway.Start();
@@ -124,11 +121,7 @@ public class StartAndLoginTests
         Screen._loginBtn.onClick.Invoke();
 
         World.Until(() => answered, "the error page");
-        for (int i = 0; i < 100 && GameObject.Find("Canvas/PanelPopupTip/LoadingPanel") != null; i++)
-        {
-            System.Threading.Thread.Sleep(10);
-            EngineHost.Frame();
-        }
+        World.RealTimeFrames(100); // 3 s, well before the spinner closes itself
         Assert.Null(GameObject.Find("Canvas/PanelPopupTip/LoadingPanel"));
         Assert.Equal("login_scene", World.Scene);
         Assert.Null(GlobalListener.Instance.client);

@@ -39,14 +39,20 @@ public static class World
 
     static GameWebServer _server;
 
-    /// <summary>The stand-in web server on a free port of this machine, with WebManager pointed at it.</summary>
-    public static GameWebServer Server(int version = 1, bool forceUpdate = false)
+    /// <summary>A port of this machine that nothing listens on.</summary>
+    public static int FreePort()
     {
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
         int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        _server = new GameWebServer(port, version, forceUpdate);
+        return port;
+    }
+
+    /// <summary>The stand-in web server on a free port of this machine, with WebManager pointed at it.</summary>
+    public static GameWebServer Server(int version = 1, bool forceUpdate = false)
+    {
+        _server = new GameWebServer(FreePort(), version, forceUpdate);
         _server.Start();
         WebManager.ServerUrl = _server.Url;
         return _server;
@@ -84,6 +90,16 @@ public static class World
             if (tip.name == "UIToast")
                 texts.Add(tip.Find("LabelText").GetComponent<UnityEngine.UI.Text>().text);
         return texts;
+    }
+
+    /// <summary>Runs frames 10 ms apart in real time, so that answers from other threads come in meanwhile.</summary>
+    public static void RealTimeFrames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            System.Threading.Thread.Sleep(10);
+            EngineHost.Frame();
+        }
     }
 
     /// <summary>Runs frames until <paramref name="done"/>, failing the test if it never happens.</summary>
