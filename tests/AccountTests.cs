@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 using static AccountPanels;
 
-/// <summary>Jobs 3 to 11: third-party login, register, find/change password, bind phone, options, game menu, user info, rules.</summary>
+/// <summary>Third-party login, register, find/change password, bind phone, options, game menu, user info, rules.</summary>
 public class AccountTests
 {
     const string Phone = "13800138000";

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using XMPP;
 using Xunit;
 
-/// <summary>Jobs 28 to 30: connection loss, the back key, crash reports.</summary>
+/// <summary>Connection loss, the back key, crash reports.</summary>
 public class ConnectionTests
 {
     static PanelMainUIController Canvas => PanelMainUIController.Instance;

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using static PanelMainUIController;
 
-/// <summary>Job 32: the common controls (toast, confirm/kickout windows, spinner, page view, map zoom, large card,
+/// <summary>The common controls (toast, confirm/kickout windows, spinner, page view, map zoom, large card,
 /// toggle button, chat log and friend panels), each built on a scene canvas and driven by the frame loop.</summary>
 public class ControlsTests
 {

@@ -7,7 +7,7 @@ using Xunit;
 using G = GameBoard;
 using K = ChessUnitKind;
 
-/// <summary>Jobs 22 to 27: end of day, accuse, give up, game end, resume, turn timer.</summary>
+/// <summary>End of day, accuse, give up, game end, resume, turn timer.</summary>
 public class GameFlowTests
 {
     static readonly List<string> Seen = new List<string>();

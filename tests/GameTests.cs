@@ -5,7 +5,7 @@ using Xunit;
 using G = GameBoard;
 using K = ChessUnitKind;
 
-/// <summary>Jobs 18 to 21 on game_scene: roles, rounds, moving a character, the characters' powers.</summary>
+/// <summary>The game on game_scene: roles, rounds, moving a character, the characters' powers.</summary>
 public class GameTests
 {
     static Transform Top => PanelMainUIController.Instance.PanelTop.transform;

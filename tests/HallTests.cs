@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 12 to 17: home, quick start, robot room, game hall, create and join a room, the room panel.</summary>
+/// <summary>Home, quick start, robot room, game hall, create and join a room, the room panel.</summary>
 public class HallTests
 {
     static string MyId => GlobalListener.Instance.UserModel.userid;

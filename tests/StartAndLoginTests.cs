@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Jobs 1 and 2: the start (system config, update panel, auto-login) and the login.</summary>
+/// <summary>The start (system config, update panel, auto-login) and the login.</summary>
 public class StartAndLoginTests
 {
     static LoginScreen Screen => GameObject.Find("Canvas/PanelBottom/LoginScreenPanel").GetComponent<LoginScreen>();

@@ -4,7 +4,7 @@ using UnityEngine;
 using XMPP;
 using Xunit;
 
-/// <summary>Job 31: the XMPP client library (XMPPClient, XMPPRoom, XMPPBridge) on the XMPP stand-in.</summary>
+/// <summary>The XMPP client library (XMPPClient, XMPPRoom, XMPPBridge) on the XMPP stand-in.</summary>
 public class XmppClientTests
 {
     static XMPPClient Connect(string username)
