@@ -591,7 +591,7 @@ public class HexAStar
                 ["chess_kind"] = "thing",
                 ["userid"] = GlobalListener.Instance.UserModel.userid,//传入当前用户ID 特征码
                 ["move_chess"] = (int)chess.GetComponent<ChessUnit>().chessUnitKind,
-                ["locations"] = (LitJson.JsonData)null
+                ["locations"] = null
             });
             Debug.Log(jsonstr);
             GameDefaultManager.room.sendMessage(jsonstr);

@@ -192,7 +192,7 @@ public class Map : MonoBehaviour
     void ReceiveMessageInGame(XMPPRoom room, string nickname, string message)
     {
         Debug.Log("--------收到消息 \n" + message);
-        JsonData j_obj = (JsonData)JsonMapper.ToObject(message);
+        JsonData j_obj = JsonMapper.ToObject(message);
         if (j_obj.Keys.Contains("canoperate"))
         {
             GameDefaultManager.Instance.Canoperate = (int)j_obj["canoperate"];

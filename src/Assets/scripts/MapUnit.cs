@@ -132,8 +132,7 @@ public class MapUnit : MonoBehaviour {
             });
             HexAStar.ClearHighlightImage(GameDefaultManager._routeTrans);
         } else {
-            Tweener tweener_ObjectMove = movedChess.transform.DOLocalMove(this.transform.localPosition, 1f);
-            tweener_ObjectMove.OnComplete(ChessEndChoose);
+            movedChess.transform.DOLocalMove(this.transform.localPosition, 1f).OnComplete(ChessEndChoose);
         }
     }
     void RoleMove() {

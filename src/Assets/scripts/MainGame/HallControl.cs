@@ -201,7 +201,7 @@ public class HallControl : UIControllerBase, ITableViewDataSource, ITableViewDel
 
 	void CreateRoomSuccessCallBack(RoomModel roomModel)
 	{
-		GameObject roomCell = GameObject.Instantiate(_roomPrefab) as GameObject;
+		GameObject roomCell = GameObject.Instantiate(_roomPrefab);
 		roomCell.transform.SetParent(transform.root);
 		roomCell.name = "RoomCell";
 		roomCell.GetComponent<RoomCell>().RoomModel = roomModel;

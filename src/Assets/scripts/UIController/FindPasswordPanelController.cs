@@ -141,7 +141,6 @@ public class FindPasswordPanelController : MonoBehaviour
     private void GetCaptchaBtnClick()
     {
         SoundManager.instance.PlayExfSound(SoundType.btn_click);
-        string phoneStr = _phoneNumInput.text;
         if (!GetMessageCodeTool.CheckPhoneNum(_phoneNumInput.text))
         {
             return;
@@ -223,9 +222,7 @@ public class FindPasswordPanelController : MonoBehaviour
         Debug.Log("this._newPassword : ******");
 
 
-        int fromtype = 0;
-
-        fromtype = 2;
+        int fromtype = 2;
         form.AddField("fromtype", fromtype.ToString());
 
         StartCoroutine(WebManager.Instance.UpdatePasswordWithPhoneRequest(form));

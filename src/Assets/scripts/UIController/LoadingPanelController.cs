@@ -51,7 +51,7 @@ public class LoadingPanelController : MonoBehaviour
         else
         {
             i++;
-            if ((float)i % rotateSpeed == 0)
+            if (i % rotateSpeed == 0)
             {
                 rectTran.Rotate(Vector3.forward, 30);
             }
