@@ -562,7 +562,7 @@ public class HexAStar
             string jsonstr = LitJson.JsonMapper.ToJson(new LitJson.JsonData()
             {
                 ["action"] = "search_route_result",
-                ["msg_type"] = 2,
+                ["msg_type"] = (int)GlobalListener.MsgType.gameCtrl,
                 ["search_route_result"] = ReturnSearch_route_result_numList(list),
                 ["room_id"] = roomid,
                 ["chess_kind"] = "person",
@@ -585,7 +585,7 @@ public class HexAStar
             string jsonstr = LitJson.JsonMapper.ToJson(new LitJson.JsonData()
             {
                 ["action"] = "search_route_result",
-                ["msg_type"] = 2,
+                ["msg_type"] = (int)GlobalListener.MsgType.gameCtrl,
                 ["search_route_result"] = ReturnSearch_route_result_numList(list),
                 ["room_id"] = roomid,
                 ["chess_kind"] = "thing",

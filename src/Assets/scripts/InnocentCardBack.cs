@@ -26,7 +26,7 @@ public class InnocentCardBack : MonoBehaviour
 		    {
 		        string jsonstr = LitJson.JsonMapper.ToJson(new LitJson.JsonData()
 		        {
-					["msg_type"] = 2,
+					["msg_type"] = (int)GlobalListener.MsgType.gameCtrl,
 					["action"] = "jack_choose_card",
 					["room_id"] = roomid,
 					["userid"] = GlobalListener.Instance.UserModel.userid,
@@ -44,7 +44,7 @@ public class InnocentCardBack : MonoBehaviour
 			{
 				string jsonstr = LitJson.JsonMapper.ToJson(new LitJson.JsonData()
 				{
-					["msg_type"] = 2,
+					["msg_type"] = (int)GlobalListener.MsgType.gameCtrl,
 					["action"] = "holmes_choose_innocent",
 					["room_id"] = roomid,
 					["userid"] = GlobalListener.Instance.UserModel.userid,

@@ -201,7 +201,7 @@ public class Map : MonoBehaviour
         if (j_obj.Keys.Contains("userid"))
         {
             string cmd = (string)j_obj["action"];
-            if (cmd == "game_end" && (int)j_obj["overtype"] == 5)
+            if (cmd == "game_end" && (int)j_obj["overtype"] == (int)EndMode.GiveUp)
             {
                 _messageQueue = null;
                 GameEnd(j_obj);
@@ -279,7 +279,7 @@ public class Map : MonoBehaviour
                 RoleKind role_kind = (RoleKind)(int)data["role_kind"];
                 if (userid == GlobalListener.Instance.UserModel.userid)
                 {
-                    if ((int)role_kind == 0)
+                    if (role_kind == RoleKind.Jack)
                     {
                         GameDefaultManager.Instance._roleKind = RoleKind.Jack;
                     }
@@ -290,7 +290,7 @@ public class Map : MonoBehaviour
                 }
                 else
                 {
-                    if ((int)role_kind == 0)
+                    if (role_kind == RoleKind.Jack)
                     {
                         GameDefaultManager.Instance._roleKind = RoleKind.Detective;
                     }
@@ -576,7 +576,7 @@ public class Map : MonoBehaviour
         bool isWin = false;
         if (GameDefaultManager.Instance._roleKind == RoleKind.Jack)
         {
-            if (winnerGroup == 0)
+            if (winnerGroup == (int)RoleKind.Jack)
             {
                 isWin = true;
             }
@@ -587,7 +587,7 @@ public class Map : MonoBehaviour
         }
         else
         {
-            if (winnerGroup == 0)
+            if (winnerGroup == (int)RoleKind.Jack)
             {
                 isWin = false;
             }
@@ -1004,7 +1004,7 @@ public class Map : MonoBehaviour
         {
             JsonData msg = new JsonData();
             msg["action"] = "suspect_list";
-            msg["msg_type"] = 2;
+            msg["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
             msg["suspect_list"] = str;
             if (jack_expose)
                 msg["jack_expose"] = 1;
@@ -1189,7 +1189,7 @@ public class Map : MonoBehaviour
         {
             string endRoundMessage = JsonMapper.ToJson(new JsonData()
             {
-                ["msg_type"] = 2,
+                ["msg_type"] = (int)GlobalListener.MsgType.gameCtrl,
                 ["action"] = "end_round",
                 ["day"] = GameDefaultManager.Instance.CurrentDay,
                 ["round"] = GameDefaultManager.Instance.CurrentRound,
@@ -1784,15 +1784,15 @@ public class Map : MonoBehaviour
                     {
                         switch (cardLocation.chess_num)
                         {
-                            case 19:
-                            case 20:
+                            case (int)ChessUnitKind.PoliceBoardA:
+                            case (int)ChessUnitKind.PoliceBoardB:
                                 {
                                     mapUnit._putOnObject.GetComponent<ChessUnit>().chessUnitKind = (ChessUnitKind)cardLocation.chess_num;
                                     mapUnit._putOnObject.GetComponent<Image>().color = new Color(1, 1, 1, 1);
                                     mapUnit._putOnObject.SetActive(true);
                                 }
                                 break;
-                            case 21:
+                            case (int)ChessUnitKind.PoliceBoardEmpty:
                                 {
                                     mapUnit._putOnObject.GetComponent<ChessUnit>().chessUnitKind = (ChessUnitKind)cardLocation.chess_num;
                                 }

@@ -561,7 +561,7 @@ public class MapUnit : MonoBehaviour {
 
             JsonData jd = new JsonData();
 
-            jd["msg_type"] = 2; //游戏消息
+            jd["msg_type"] = (int)GlobalListener.MsgType.gameCtrl; //游戏消息
             jd["action"] = "move_chess";
 
             jd["target_position"] = transform.GetComponent<MapUnit>()._mapNumber;//目标位置
@@ -591,7 +591,7 @@ public class MapUnit : MonoBehaviour {
                                                     //构造json passage  目标位置目标地点的mapNumber
             JsonData jd = new JsonData();
 
-            jd["msg_type"] = 2; //游戏消息
+            jd["msg_type"] = (int)GlobalListener.MsgType.gameCtrl; //游戏消息
             jd["action"] = "move_chess";
 
             jd["target_position"] = transform.GetComponent<MapUnit>()._mapNumber;//目标位置
@@ -647,7 +647,7 @@ public class MapUnit : MonoBehaviour {
         string roomid = GlobalListener.Roomid;
         if (roomid != "defaultValue") {
             JsonData jd = new JsonData();
-            jd["msg_type"] = 2;
+            jd["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
             jd["room_id"] = roomid;
             jd["userid"] = GlobalListener.Instance.UserModel.userid;
 

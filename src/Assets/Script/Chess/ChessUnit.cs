@@ -371,7 +371,7 @@ public class ChessUnit : MonoBehaviour
                  (item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.defaultValue) ||
                  (item.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.defaultValue && (mapPositon.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well))))
             {
-                if (item.GetComponent<MapUnit>()._stepLevel == 100 || item.GetComponent<MapUnit>()._stepLevel - mapPositon.GetComponent<MapUnit>()._stepLevel > 1)
+                if (item.GetComponent<MapUnit>()._stepLevel == MapUnit.DEFAULT_STEP_LEVEL || item.GetComponent<MapUnit>()._stepLevel - mapPositon.GetComponent<MapUnit>()._stepLevel > 1)
                 {
                     mapPositionQueue.Enqueue(item);
                     item.GetComponent<MapUnit>()._stepLevel = mapPositon.GetComponent<MapUnit>()._stepLevel + 1;
@@ -386,7 +386,7 @@ public class ChessUnit : MonoBehaviour
 	{
 		foreach (Transform item in GameDefaultManager._mapTrans)
 		{
-			item.GetComponent<MapUnit>()._stepLevel = 100;
+			item.GetComponent<MapUnit>()._stepLevel = MapUnit.DEFAULT_STEP_LEVEL;
 		}
 	}
 	void RecallSteps(Queue<Transform> recallStepsQueue)
@@ -451,7 +451,7 @@ public class ChessUnit : MonoBehaviour
 		if(roomid != "defaultValue")
 		{
 			LitJson.JsonData jsonData = new LitJson.JsonData();
-			jsonData["msg_type"] = 2;
+			jsonData["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
 			jsonData["action"] = "search_route";
 			jsonData["move_chess"] = (int)chessUnitKind ;
 
@@ -468,15 +468,15 @@ public class ChessUnit : MonoBehaviour
             {
                 if(GameDefaultManager.Instance._roleKind == RoleKind.Detective)
                 {
-                    jsonData["route_form"] = 1;
+                    jsonData["route_form"] = (int)RouteForm.detectiveForm;
                 }
                 else if(GameDefaultManager.Instance._roleKind == RoleKind.Jack && chessUnitKind == GameDefaultManager.Instance._jackChessUnitKind && GameDefaultManager.Instance.CurrentDay > 1)
                 {
-					jsonData["route_form"] = 2;//逆向收集
+					jsonData["route_form"] = (int)RouteForm.jackForm;//逆向收集
                 }
                 else
                 {
-                    jsonData["route_form"] = 0;
+                    jsonData["route_form"] = (int)RouteForm.defaultForm;
                 }
 				Debug.Log("******route_form : " + GameDefaultManager.Instance._roleKind + "*" + GameDefaultManager.Instance._jackChessUnitKind + "*" + GameDefaultManager.Instance.CurrentDay);
                 jsonData["chess_kind"] = "person";
@@ -484,7 +484,7 @@ public class ChessUnit : MonoBehaviour
             else
             {
                 jsonData["chess_kind"] = "thing";
-                jsonData["route_form"] = 0;
+                jsonData["route_form"] = (int)RouteForm.defaultForm;
             }
             jsonData["from_type"] = "app";
 
@@ -522,7 +522,7 @@ public class ChessUnit : MonoBehaviour
 		if(roomid != "defaultValue")
 		{
 			LitJson.JsonData jsonData = new LitJson.JsonData();
-			jsonData["msg_type"] = 2;
+			jsonData["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
 			jsonData["action"] = "gull_exchange";
 			jsonData["move_chess"] = (int)chessUnitKind;
 			jsonData["room_id"] = roomid;
@@ -539,7 +539,7 @@ public class ChessUnit : MonoBehaviour
 		if(roomid != "defaultValue")
 		{
 			LitJson.JsonData jsonData = new LitJson.JsonData();
-			jsonData["msg_type"] = 2;
+			jsonData["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
 			jsonData["action"] = "light_goodlay_call";
 			jsonData["move_chess"] = (int)chessUnitKind;
 			jsonData["steps"] = new LitJson.JsonData();

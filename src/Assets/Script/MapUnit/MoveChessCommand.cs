@@ -30,7 +30,7 @@ public class MoveChessCommand : ICommand
         if (roomid != "defaultValue")
         {
             JsonData jd = new JsonData();
-            jd["msg_type"] = 2;
+            jd["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
             jd["action"] = "cancel_move";
             jd["move_chess"] = (int)_movedChess.GetComponent<ChessUnit>().chessUnitKind;//撤回的棋子
             jd["start_num"] = _startTransform.GetComponent<MapUnit>()._mapNumber;//移动前的位置

@@ -35,7 +35,7 @@ public class JohnRotateAngle : MonoBehaviour
             {
                 //构造Json数据
                 JsonData sendData = new JsonData();
-                sendData["msg_type"] = 2;
+                sendData["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
                 sendData["action"] = "john_H_Waston_rotate";
                 sendData["room_id"] = roomid;
                 sendData["userid"] = GlobalListener.Instance.UserModel.userid;

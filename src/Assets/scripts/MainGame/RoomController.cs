@@ -123,7 +123,7 @@ public class RoomController : MonoBehaviour
             {
                 ready = true;
             }
-            string message = JsonMapper.ToJson(new JsonData() { ["msg_type"] = 1, ["action"] = "player_ready", ["ready"] = ready, ["room_id"] = GameDefaultManager.room.config.roomname,  ["userid"] = GlobalListener.Instance.UserModel.userid });
+            string message = JsonMapper.ToJson(new JsonData() { ["msg_type"] = (int)GlobalListener.MsgType.roomCtrl, ["action"] = "player_ready", ["ready"] = ready, ["room_id"] = GameDefaultManager.room.config.roomname,  ["userid"] = GlobalListener.Instance.UserModel.userid });
 
             GameDefaultManager.room.sendMessage(message);
         });
@@ -224,7 +224,7 @@ public class RoomController : MonoBehaviour
 
     private void GameOverReComeToRoom()
     {
-        string message = JsonMapper.ToJson(new JsonData() { ["msg_type"] = 1, ["action"] = "request_userinfo", ["room_id"] = GameDefaultManager.room.config.roomname, ["userid"] = GlobalListener.Instance.UserModel.userid });
+        string message = JsonMapper.ToJson(new JsonData() { ["msg_type"] = (int)GlobalListener.MsgType.roomCtrl, ["action"] = "request_userinfo", ["room_id"] = GameDefaultManager.room.config.roomname, ["userid"] = GlobalListener.Instance.UserModel.userid });
         GameDefaultManager.room.sendMessage(message);
     }
     public void ReceiveMessageInRoom(XMPPRoom proom, string nickname, string message)

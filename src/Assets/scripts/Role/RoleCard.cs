@@ -126,7 +126,7 @@ public class RoleCard : MonoBehaviour
         if (roomid != "defaultValue")
         {
             JsonData jd = new JsonData();
-            jd["msg_type"] = 2;
+            jd["msg_type"] = (int)GlobalListener.MsgType.gameCtrl;
             jd["action"] = "player_choosed_card";
             jd["room_id"] = roomid;
             jd["userid"] = GlobalListener.Instance.UserModel.userid;

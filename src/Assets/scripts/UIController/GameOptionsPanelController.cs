@@ -89,7 +89,7 @@ public class GameOptionsPanelController : MonoBehaviour
         {
             string jsonstr = JsonMapper.ToJson(new JsonData()
             {
-                ["msg_type"] = 2,
+                ["msg_type"] = (int)GlobalListener.MsgType.gameCtrl,
                     ["room_id"] = roomID,
                     ["userid"] = GlobalListener.Instance.UserModel.userid,
                     ["action"] = "player_give_up"
