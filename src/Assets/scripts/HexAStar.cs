@@ -192,11 +192,11 @@ public class HexAStar
                                 thirdStep_neighborList.Remove(first_mapUnitTrans);
                                 thirdStep_neighborList.Remove(second_mapUnitTrans);
                                 thirdStep_neighborList.Remove(third_mapUnitTrans);
-                                foreach (Transform thredStep_mapUnitTrans in thirdStep_neighborList)
+                                foreach (Transform fourth_mapUnitTrans in thirdStep_neighborList)
                                 {
                                     //判断是否已在路线内
-                                    if(!team.Contains(thredStep_mapUnitTrans)){
-                                        team.Add(thredStep_mapUnitTrans);
+                                    if(!team.Contains(fourth_mapUnitTrans)){
+                                        team.Add(fourth_mapUnitTrans);
                                     }
                                 }
                             }
@@ -373,7 +373,7 @@ public class HexAStar
                         //检查是否有警探公告版在10格内
                     }else{
                         //检查逃跑路线周围是否有警探公告版
-                        bool minDis = false;
+                        bool policeBoardNearby = false;
                         foreach (Transform chessTrans in GameDefaultManager._chessTrans)
                         {
                             ChessUnit playerChessUnit = chessTrans.GetComponent<ChessUnit>();
@@ -381,11 +381,11 @@ public class HexAStar
                             if(playerChessUnit.chessUnitKind == ChessUnitKind.PoliceBoardA || playerChessUnit.chessUnitKind == ChessUnitKind.PoliceBoardB)
                             {   
                                 if(Mathf.Abs(playerChessUnit.chessUnitXYZ.x - neighborMapUnit.mapUnitXYZ.x) + Mathf.Abs(playerChessUnit.chessUnitXYZ.y - neighborMapUnit.mapUnitXYZ.y) + Mathf.Abs(playerChessUnit.chessUnitXYZ.z - neighborMapUnit.mapUnitXYZ.z) < 10f && chessTrans.gameObject.activeSelf){
-                                    minDis = true;
+                                    policeBoardNearby = true;
                                 }
                             }
                          }
-                        if(minDis){
+                        if(policeBoardNearby){
                             continue;
                         }
                     }
@@ -459,9 +459,9 @@ public class HexAStar
         mapUnit.GetComponent<Button>().interactable = true;
         mapUnit.GetComponent<Image>().raycastTarget = true;
         mapUnit.movedChess = chess;
-        GameObject obj1 = GameResourcesManager.GetUIPrefab("HighLightImage");
-        GameObject obj2 = MonoBehaviour.Instantiate(obj1, child.localPosition, Quaternion.identity);
-        obj2.transform.SetParent(GameDefaultManager._routeTrans, false);
+        GameObject highlightPrefab = GameResourcesManager.GetUIPrefab("HighLightImage");
+        GameObject highlight = MonoBehaviour.Instantiate(highlightPrefab, child.localPosition, Quaternion.identity);
+        highlight.transform.SetParent(GameDefaultManager._routeTrans, false);
     } 
 
     /// <summary>
@@ -535,20 +535,20 @@ public class HexAStar
     //通讯协议工具
     string ReturnSearch_route_result_numList(List<Transform> list)
     {
-        string string_array = null;
+        string numList = null;
         for (int i = 0; i < list.Count; i++)
         {
             int map_num = list[i].GetComponent<MapUnit>()._mapNumber;
             if (i == list.Count - 1)
             {
-                string_array += map_num;
+                numList += map_num;
             }
             else
             {
-                string_array = string_array + map_num + ",";
+                numList = numList + map_num + ",";
             }
         }
-        return string_array;
+        return numList;
     }
 
     /// <summary>

@@ -51,7 +51,7 @@ public class Map : MonoBehaviour
     public static JsonData _resetGameData;
     //计时器
     private int _timenum;
-    private bool _reloadTimenum;
+    private bool _timerRunning;
     private float _totalTime;
     private GameObject _timerObj;
     private Text _timerText;
@@ -122,21 +122,21 @@ public class Map : MonoBehaviour
 
     void Update()
     {
-        if (_reloadTimenum)
+        if (_timerRunning)
         {
             if (_timenum > 0)
             {
-                Timer2();
+                TickTimer();
             }
             else
             {
-                _reloadTimenum = false;
+                _timerRunning = false;
                 _timerObj.SetActive(false);
             }
         }
     }
 
-    void Timer2()
+    void TickTimer()
     {
         _totalTime += Time.deltaTime;
         if (_totalTime >= 1)
@@ -262,7 +262,7 @@ public class Map : MonoBehaviour
     void MessageExcuteTimmer(JsonData data)
     {
         _timenum = (int)data["timenum"];
-        _reloadTimenum = true;
+        _timerRunning = true;
         if (!_timerObj.activeSelf)
         {
             _timerObj.SetActive(true);
@@ -932,9 +932,9 @@ public class Map : MonoBehaviour
 
     private void RemoveChessOnMapUnit(GameObject obj, TweenCallback callback)
     {
-        foreach (Transform transform in GameDefaultManager._mapTrans)
+        foreach (Transform mapUnitTrans in GameDefaultManager._mapTrans)
         {
-            MapUnit mapUnit = transform.GetComponent<MapUnit>();
+            MapUnit mapUnit = mapUnitTrans.GetComponent<MapUnit>();
             if (mapUnit._putOnObject == obj)
             {
                 mapUnit._putOnObject = null;
@@ -1334,10 +1334,10 @@ public class Map : MonoBehaviour
             case ChessUnitKind.John_H_Watson:
                 GameDefaultManager._chessTrans.Find("John_H_Watson/RotateAngle").gameObject.SetActive(false);
                 GameDefaultManager._chessTrans.Find("John_H_Watson").SetSiblingIndex(8);
-                foreach (Transform exposeList in GameDefaultManager.Instance._John_H_WastonExposeList)
+                foreach (Transform exposedMapTrans in GameDefaultManager.Instance._John_H_WastonExposeList)
                 {
-                    MapUnit mapUnit = exposeList.GetComponent<MapUnit>();
-                    exposeList.Find("highlight_img").GetComponent<Image>().color = new Color(255, 182, 182, 0.5F);
+                    MapUnit mapUnit = exposedMapTrans.GetComponent<MapUnit>();
+                    exposedMapTrans.Find("highlight_img").GetComponent<Image>().color = new Color(255, 182, 182, 0.5F);
                     Debug.Log(mapUnit.mapUnitXYZ);
                 }
                 chessUnit._hexAStar.SearchRoute();
@@ -1716,9 +1716,9 @@ public class Map : MonoBehaviour
         }
 
 
-        foreach (Transform transform in GameDefaultManager._chessTrans)
+        foreach (Transform chess in GameDefaultManager._chessTrans)
         {
-            ChessUnit chessUnit = transform.GetComponent<ChessUnit>();
+            ChessUnit chessUnit = chess.GetComponent<ChessUnit>();
             if (chessUnit.chessUnitKind == ChessUnitKind.PoliceBoardA || chessUnit.chessUnitKind == ChessUnitKind.PoliceBoardB || chessUnit.chessUnitKind == ChessUnitKind.PoliceBoardEmpty)
             {
                 chessUnit.chessUnitKind = ChessUnitKind.PoliceBoardEmpty;//重置警戒标志
@@ -1737,11 +1737,11 @@ public class Map : MonoBehaviour
             CardLocation cardLocation = JsonMapper.ToObject<CardLocation>(location.ToJson());
             MapUnit mapUnit = GameDefaultManager._mapTrans.GetChild(cardLocation.map_num).GetComponent<MapUnit>();
             ChessUnit chessUnit = null;
-            foreach (Transform transform in GameDefaultManager._chessTrans)
+            foreach (Transform chess in GameDefaultManager._chessTrans)
             {
-                if ((int)transform.GetComponent<ChessUnit>().chessUnitKind == cardLocation.chess_num)
+                if ((int)chess.GetComponent<ChessUnit>().chessUnitKind == cardLocation.chess_num)
                 {
-                    chessUnit = transform.GetComponent<ChessUnit>();
+                    chessUnit = chess.GetComponent<ChessUnit>();
                 }
             }
 
@@ -1955,7 +1955,7 @@ public class Map : MonoBehaviour
             case ResetGame_Status.MoveSearchRoute:
                 HideMessageBox();
                 RouteForm _routeForm = (RouteForm)(int)data["route_form"];
-                ChessUnitKind _KInd = (ChessUnitKind)(int)data["current_round_card"];
+                ChessUnitKind _kind = (ChessUnitKind)(int)data["current_round_card"];
                 int skillStatus = (int)data["skill_status"];
                 if (skillStatus == 1)
                 {
@@ -1971,7 +1971,7 @@ public class Map : MonoBehaviour
                 Transform _chessTrans = null;
                 foreach (Transform _chess in GameDefaultManager._chessTrans)
                 {
-                    if (_chess.GetComponent<ChessUnit>().chessUnitKind == _KInd)
+                    if (_chess.GetComponent<ChessUnit>().chessUnitKind == _kind)
                     {
                         _chessTrans = _chess;
                         break;

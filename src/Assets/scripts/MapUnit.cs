@@ -114,15 +114,15 @@ public class MapUnit : MonoBehaviour {
         }
         HexAStar.ClearHighlightImage(GameDefaultManager._routeTrans);
     }
-    void ObjectMove(ChessUnitKind movedChess1ChessUnitKind) {
+    void ObjectMove(ChessUnitKind movedChessKind) {
         SoundManager.instance.PlayExfSound(SoundType.chess_move);
-        if (movedChess1ChessUnitKind == ChessUnitKind.cap0 || movedChess1ChessUnitKind == ChessUnitKind.cap1) {
+        if (movedChessKind == ChessUnitKind.cap0 || movedChessKind == ChessUnitKind.cap1) {
             Transform cap0Transform = GameDefaultManager._chessTrans.Find("cap0");
             cap0Transform.SetSiblingIndex(0);
             Transform cap1Transform = GameDefaultManager._chessTrans.Find("cap1");
             cap1Transform.SetSiblingIndex(0);
         }
-        if (movedChess1ChessUnitKind == ChessUnitKind.PoliceBoardA || movedChess1ChessUnitKind == ChessUnitKind.PoliceBoardB) {
+        if (movedChessKind == ChessUnitKind.PoliceBoardA || movedChessKind == ChessUnitKind.PoliceBoardB) {
             movedChess.GetComponent<Image>().DOFade(0, 1).SetEase(Ease.OutBack).OnComplete(() => {
                 movedChess.gameObject.SetActive(false);
                 _putOnObject.SetActive(true);
@@ -137,10 +137,10 @@ public class MapUnit : MonoBehaviour {
     }
     void RoleMove() {
         movedChess.transform.SetAsLastSibling();
-        Sequence monday = DOTween.Sequence();
+        Sequence moveSequence = DOTween.Sequence();
         if (startTransform.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well && _movingWay[0].GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well) {
-            monday.Append(movedChess.transform.DOScale(0, animationTime));
-            monday.Insert(0f, movedChess.transform.DOLocalMove(new Vector3(startTransform.localPosition.x + 0.475f, 
+            moveSequence.Append(movedChess.transform.DOScale(0, animationTime));
+            moveSequence.Insert(0f, movedChess.transform.DOLocalMove(new Vector3(startTransform.localPosition.x + 0.475f, 
                 startTransform.localPosition.y + 0.475f, startTransform.localPosition.z), animationTime));
         }
         for (int i = 0; i < _movingWay.Count; i++) {
@@ -148,34 +148,34 @@ public class MapUnit : MonoBehaviour {
             if (_movingWay[i].GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well
                 && i != _movingWay.Count - 1
                 && _movingWay[i + 1].GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well) {
-                monday.Append(movedChess.transform.DOLocalMove(_movingWay[i].localPosition, animationTime));
-                monday.InsertCallback((i + 0.8f) * animationTime,() => {
+                moveSequence.Append(movedChess.transform.DOLocalMove(_movingWay[i].localPosition, animationTime));
+                moveSequence.InsertCallback((i + 0.8f) * animationTime,() => {
                     SoundManager.instance.PlayExfSound(SoundType.chess_move);
                 });
-                monday.Append(movedChess.transform.DOScale(0f, animationTime));
-                monday.Insert((i + 1) * animationTime, movedChess.transform.DOLocalMove(new Vector3(_movingWay[i].localPosition.x + 0.475f, 
+                moveSequence.Append(movedChess.transform.DOScale(0f, animationTime));
+                moveSequence.Insert((i + 1) * animationTime, movedChess.transform.DOLocalMove(new Vector3(_movingWay[i].localPosition.x + 0.475f, 
                     _movingWay[i].localPosition.y + 0.475f, _movingWay[i].position.z), animationTime));
             } 
             else if (_movingWay[i].GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well && i != 0
                 && _movingWay[i - 1].GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well
                 || (startTransform.GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well && _movingWay[0].GetComponent<MapUnit>().mapUnitKind == MapUnitKind.Well && i<=0)) {
                 
-                monday.Append(movedChess.transform.DOLocalMove(new Vector3(_movingWay[i].localPosition.x + 0.475f, 
+                moveSequence.Append(movedChess.transform.DOLocalMove(new Vector3(_movingWay[i].localPosition.x + 0.475f, 
                     _movingWay[i].localPosition.y + 0.475f, _movingWay[i].localPosition.z), animationTime));
-                monday.Append(movedChess.transform.DOScale(1f, animationTime));
-                monday.Insert((i + 2) * animationTime, movedChess.transform.DOLocalMove(_movingWay[i].localPosition, animationTime));
-                monday.InsertCallback((i + 2.8f) * animationTime,() => {
+                moveSequence.Append(movedChess.transform.DOScale(1f, animationTime));
+                moveSequence.Insert((i + 2) * animationTime, movedChess.transform.DOLocalMove(_movingWay[i].localPosition, animationTime));
+                moveSequence.InsertCallback((i + 2.8f) * animationTime,() => {
                     SoundManager.instance.PlayExfSound(SoundType.chess_move);
                 });
             } 
             else {
-                monday.Append(movedChess.transform.DOLocalMove(_movingWay[i].localPosition, animationTime));
-                monday.InsertCallback((i + 0.8f) * animationTime,() => {
+                moveSequence.Append(movedChess.transform.DOLocalMove(_movingWay[i].localPosition, animationTime));
+                moveSequence.InsertCallback((i + 0.8f) * animationTime,() => {
                     SoundManager.instance.PlayExfSound(SoundType.chess_move);
                 });
             }
         }
-        monday.AppendCallback(ChessEndChoose);
+        moveSequence.AppendCallback(ChessEndChoose);
     }
     void ClearHighlightImage(Transform child) {
         var highlightTransform = child.transform.Find("highlight_img");
@@ -244,8 +244,8 @@ public class MapUnit : MonoBehaviour {
                         case ChessUnitKind.Sherlock_Holmes:
                             break;
                         case ChessUnitKind.John_H_Watson:   //华生移动
-                            GameObject Role_from_John_H_Wast_RotateAngle = movedChess.transform.Find("RotateAngle").gameObject;
-                            Role_from_John_H_Wast_RotateAngle.SetActive(true);
+                            GameObject watsonRotateAngle = movedChess.transform.Find("RotateAngle").gameObject;
+                            watsonRotateAngle.SetActive(true);
                             movedChess.transform.SetSiblingIndex(DEFAULT_STEP_LEVEL);
                             GameDefaultManager.Instance._mapScript.CancelBtnEnable();
                             GameDefaultManager.Instance.RoleChessAlreadyMoved = true;
@@ -417,14 +417,14 @@ public class MapUnit : MonoBehaviour {
     }
 
     List<Transform> FindMovingWay() {
-        List<Transform> _movingWay = new List<Transform>();
+        List<Transform> movingWay = new List<Transform>();
         _hexAStar = movedChess.GetComponent<ChessUnit>()._hexAStar;
         Debug.Log("_hexAStar.chess.name : " + _hexAStar.chess.name);
         Debug.Log("hexAStar._firstSteps.Count : " + _hexAStar._firstSteps.Count);
         bool hasFind = false;
         foreach (Transform firstStep in _hexAStar._firstSteps) {
             if (firstStep == transform) {
-                _movingWay.Add(firstStep);
+                movingWay.Add(firstStep);
                 hasFind = true;
                 break;
             }
@@ -434,8 +434,8 @@ public class MapUnit : MonoBehaviour {
                 if (secondStep == transform) {
                     foreach (Transform firstStep in _hexAStar._firstSteps) {
                         if (_hexAStar.GetNeighborList(secondStep.GetComponent<MapUnit>()).Contains(firstStep)) {
-                            _movingWay.Add(firstStep);
-                            _movingWay.Add(secondStep);
+                            movingWay.Add(firstStep);
+                            movingWay.Add(secondStep);
                             hasFind = true;
                             break;
                         }
@@ -451,9 +451,9 @@ public class MapUnit : MonoBehaviour {
                         foreach (Transform secondStep in _hexAStar._secondSteps) {
                             if (_hexAStar.GetNeighborList(secondStep.GetComponent<MapUnit>()).Contains(firstStep) &&
                                 _hexAStar.GetNeighborList(thirdStep.GetComponent<MapUnit>()).Contains(secondStep)) {
-                                _movingWay.Add(firstStep);
-                                _movingWay.Add(secondStep);
-                                _movingWay.Add(thirdStep);
+                                movingWay.Add(firstStep);
+                                movingWay.Add(secondStep);
+                                movingWay.Add(thirdStep);
                                 hasFind = true;
                                 break;
                             }
@@ -473,10 +473,10 @@ public class MapUnit : MonoBehaviour {
                                 if(_hexAStar.GetNeighborList(secondStep.GetComponent<MapUnit>()).Contains(firstStep) &&
                                 _hexAStar.GetNeighborList(thirdStep.GetComponent<MapUnit>()).Contains(secondStep) && 
                                 _hexAStar.GetNeighborList(fourthStep.GetComponent<MapUnit>()).Contains(thirdStep)) {
-                                    _movingWay.Add(firstStep);
-                                    _movingWay.Add(secondStep);
-                                    _movingWay.Add(thirdStep);
-                                    _movingWay.Add(fourthStep);
+                                    movingWay.Add(firstStep);
+                                    movingWay.Add(secondStep);
+                                    movingWay.Add(thirdStep);
+                                    movingWay.Add(fourthStep);
                                     hasFind = true;
                                     break;
                                 }
@@ -490,17 +490,17 @@ public class MapUnit : MonoBehaviour {
             }
         }
         if (GameDefaultManager.Instance.GoodlayCallRole == true) {
-            if (_movingWay.Count == 1) {
+            if (movingWay.Count == 1) {
                 GameDefaultManager.Instance._totalSteps--;
             }
-            if (_movingWay.Count == 2) {
+            if (movingWay.Count == 2) {
                 GameDefaultManager.Instance._totalSteps -= 2;
             }
-            if (_movingWay.Count == 3) {
+            if (movingWay.Count == 3) {
                 GameDefaultManager.Instance._totalSteps -= 3;
             }
         }
-        return _movingWay;
+        return movingWay;
     }
 
     int[] TransformToMapNumber(List<Transform> movingWay) {

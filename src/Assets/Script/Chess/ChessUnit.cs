@@ -95,9 +95,9 @@ public class ChessUnit : MonoBehaviour
                 chessUnitKind == ChessUnitKind.Sir_William_Gull)
             {
                 string tmpName = "Prefabs/UIPrefab/LargeCard/" + chessUnitKind.ToString();
-                GameObject prefab = Instantiate(Resources.Load(tmpName)) as GameObject;
-                prefab.transform.SetParent(PanelMainUIController.Instance.PanelPopupTip.transform, false);
-                _largeCard = prefab;
+                GameObject largeCard = Instantiate(Resources.Load(tmpName)) as GameObject;
+                largeCard.transform.SetParent(PanelMainUIController.Instance.PanelPopupTip.transform, false);
+                _largeCard = largeCard;
                 _largeCard.transform.position = this.transform.position;
 
                 Vector2 largeCardSizeDelta = _largeCard.GetComponent<RectTransform>().rect.size;
@@ -239,14 +239,14 @@ public class ChessUnit : MonoBehaviour
         {
             foreach (Transform item in GameDefaultManager._chessTrans)
             {
-                ChessUnitKind chessUnitKind = item.GetComponent<ChessUnit>().chessUnitKind;
+                ChessUnitKind itemKind = item.GetComponent<ChessUnit>().chessUnitKind;
                 if (this.chessUnitKind == ChessUnitKind.PoliceBoardA || this.chessUnitKind == ChessUnitKind.PoliceBoardB ||
                     this.chessUnitKind == ChessUnitKind.cap0 || this.chessUnitKind == ChessUnitKind.cap1 ||
                     this.chessUnitKind == ChessUnitKind.light1
                 || this.chessUnitKind == ChessUnitKind.light2 || this.chessUnitKind == ChessUnitKind.light3 || this.chessUnitKind == ChessUnitKind.light4
                 || this.chessUnitKind == ChessUnitKind.light5 || this.chessUnitKind == ChessUnitKind.light6)
                 {
-                    if (chessUnitKind == this.chessUnitKind)
+                    if (itemKind == this.chessUnitKind)
                     {
                         item.Find("select_effect").gameObject.SetActive(true);
                     }
@@ -412,13 +412,13 @@ public class ChessUnit : MonoBehaviour
 				}
 			}
         }
-		MapUnit recallStep1 = recallStepsQueue.Peek().GetComponent<MapUnit>();
+		MapUnit recallQueueHead = recallStepsQueue.Peek().GetComponent<MapUnit>();
 
 		if((recallStepUnit._stepLevel == 3)&&(GameDefaultManager.Instance._totalSteps >= 3))
 		{
 			_hexAStar._thirdSteps.Add(recallStepUnit.transform);
 			_hexAStar.chess = this.gameObject;
-			if((highLightsForGoodlayCallRole.Contains(recallStepUnit._mapNumber) == false)&&(recallStep1._standOnRole == null))
+			if((highLightsForGoodlayCallRole.Contains(recallStepUnit._mapNumber) == false)&&(recallQueueHead._standOnRole == null))
 			{
 				highLightsForGoodlayCallRole.Add(recallStepUnit._mapNumber);
 			}
@@ -427,7 +427,7 @@ public class ChessUnit : MonoBehaviour
 		{
 			_hexAStar._secondSteps.Add(recallStepUnit.transform);
 			_hexAStar.chess = this.gameObject;
-			if((highLightsForGoodlayCallRole.Contains(recallStepUnit._mapNumber) == false)&&(recallStep1._standOnRole == null))
+			if((highLightsForGoodlayCallRole.Contains(recallStepUnit._mapNumber) == false)&&(recallQueueHead._standOnRole == null))
 			{
 				highLightsForGoodlayCallRole.Add(recallStepUnit._mapNumber);
 			}
@@ -436,7 +436,7 @@ public class ChessUnit : MonoBehaviour
 		{
 			_hexAStar._firstSteps.Add(recallStepUnit.transform);
 			_hexAStar.chess = this.gameObject;
-			if((highLightsForGoodlayCallRole.Contains(recallStepUnit._mapNumber) == false)&&(recallStep1._standOnRole == null))
+			if((highLightsForGoodlayCallRole.Contains(recallStepUnit._mapNumber) == false)&&(recallQueueHead._standOnRole == null))
 			{
 				highLightsForGoodlayCallRole.Add(recallStepUnit._mapNumber);
 			}

@@ -190,14 +190,14 @@ public class GameMainLogic
                 foreach (Transform nTransform in mapUnit.neighborsList)//遍历该目标章程棋子的邻居
                 {
 
-                    MapUnit neibghborMapUnit = nTransform.GetComponent<MapUnit>();
-                    if (mapUnit.mapUnitKind == MapUnitKind.Well && neibghborMapUnit.mapUnitKind == MapUnitKind.Well)//Well不能和Well相邻
+                    MapUnit neighborMapUnit = nTransform.GetComponent<MapUnit>();
+                    if (mapUnit.mapUnitKind == MapUnitKind.Well && neighborMapUnit.mapUnitKind == MapUnitKind.Well)//Well不能和Well相邻
                     {
                         continue;
                     }
-                    if (neibghborMapUnit._standOnRole != null)//查棋子是否暴露
+                    if (neighborMapUnit._standOnRole != null)//查棋子是否暴露
                     {
-                        ChessUnitKind neiborChessUnitKind = neibghborMapUnit._standOnRole.GetComponent<ChessUnit>().chessUnitKind;//章程棋子的邻居地图单元放置的章程棋子
+                        ChessUnitKind neiborChessUnitKind = neighborMapUnit._standOnRole.GetComponent<ChessUnit>().chessUnitKind;//章程棋子的邻居地图单元放置的章程棋子
                         Debug.Log("chessUnitKind " + chessUnitKind + " 的人物邻居neiborChessUnitKind是 " + neiborChessUnitKind);
                         if (neiborChessUnitKind == ChessUnitKind.Inspector_Lestrade || neiborChessUnitKind == ChessUnitKind.John_Smith
                             || neiborChessUnitKind == ChessUnitKind.John_H_Watson || neiborChessUnitKind == ChessUnitKind.Jeremy_Bert
@@ -207,9 +207,9 @@ public class GameMainLogic
                             return true;
                         }
                     }
-                    if (neibghborMapUnit._putOnObject != null)//查灯是否暴露
+                    if (neighborMapUnit._putOnObject != null)//查灯是否暴露
                     {
-                        ChessUnitKind neiborChessUnitKind = neibghborMapUnit._putOnObject.GetComponent<ChessUnit>().chessUnitKind;//章程棋子的邻居地图单元放置的章程棋子
+                        ChessUnitKind neiborChessUnitKind = neighborMapUnit._putOnObject.GetComponent<ChessUnit>().chessUnitKind;//章程棋子的邻居地图单元放置的章程棋子
                         Debug.Log("chessUnitKind " + chessUnitKind + " 的灯邻居neiborChessUnitKind是 " + neiborChessUnitKind);
                         if (neiborChessUnitKind == ChessUnitKind.light1 || neiborChessUnitKind == ChessUnitKind.light2
                             || neiborChessUnitKind == ChessUnitKind.light3 || neiborChessUnitKind == ChessUnitKind.light4
