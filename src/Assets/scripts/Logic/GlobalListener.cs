@@ -85,21 +85,21 @@ public class GlobalListener : MonoBehaviour,SMSSDKHandler {
     void Start () {
         DontDestroyOnLoad(obj);
 		InitSMSSDK();
-		string connectTest = "";
+		string networkState = "";
 		
 		switch (Application.internetReachability)
 		{
 			case NetworkReachability.ReachableViaCarrierDataNetwork:
-				connectTest = "当前使用移动网络2G/3G/4G";
+				networkState = "当前使用移动网络2G/3G/4G";
 				break;
 			case NetworkReachability.ReachableViaLocalAreaNetwork:
-				connectTest = "当前使用的是wifi";
+				networkState = "当前使用的是wifi";
                 break;
             case NetworkReachability.NotReachable:
-                connectTest = "断网状态";
+                networkState = "断网状态";
                 break;
         }
-		Debug.Log(connectTest);
+		Debug.Log(networkState);
 	}
 
 
@@ -398,50 +398,50 @@ public class GlobalListener : MonoBehaviour,SMSSDKHandler {
 			}
 			if (trans.gameObject.activeSelf && trans.childCount > 0)
 			{
-				for (int index2 = trans.childCount - 1; index2 >= 0; index2--)
+				for (int panelIndex = trans.childCount - 1; panelIndex >= 0; panelIndex--)
 				{
-				    var trans2 = trans.GetChild(index2);
-					if (! trans2.gameObject.activeSelf)
+				    var panelTrans = trans.GetChild(panelIndex);
+					if (! panelTrans.gameObject.activeSelf)
 					{
 						continue;
 					}
 					//倒数第一个panel
-					if (trans2.name == "UIHomePanel")
+					if (panelTrans.name == "UIHomePanel")
 					{
 						PanelMainUIController.Instance.ShowUIConfirmWindow("确定要退出游戏吗？", null);
 						UIConfirmWindowController._confirmBtnOnClick += ConfirmBtnClick;
 						UIConfirmWindowController._cancelBtnOnClick += CancelBtnClick;
 						return;
 					}
-					if (trans2.name == "UIRoomPanel")
+					if (panelTrans.name == "UIRoomPanel")
 					{
-						trans2.GetComponent<RoomController>().LeaveRoom();
+						panelTrans.GetComponent<RoomController>().LeaveRoom();
 						return;
 					}
-					if (trans2.name == "UICardListPanel" || trans2.name == "VSPanel" || trans2.name == "HideRoleCardListBtn" || trans2.name == "ShowRoleCardListBtn" || trans2.name == "MessageBox")
+					if (panelTrans.name == "UICardListPanel" || panelTrans.name == "VSPanel" || panelTrans.name == "HideRoleCardListBtn" || panelTrans.name == "ShowRoleCardListBtn" || panelTrans.name == "MessageBox")
 					{
 						canvasTrans.GetChild(1).GetChild(0).GetComponent<Map>().SettingBtnClick();
 						return;
 					}
-					if (trans2.name == "UIConfirmWindowPanel")
+					if (panelTrans.name == "UIConfirmWindowPanel")
 					{
-						trans2.GetComponent<UIConfirmWindowController>().CancelBtnClick();
+						panelTrans.GetComponent<UIConfirmWindowController>().CancelBtnClick();
 						return;
 					}
-					if (trans2.name == "UIEndGamePanel")
+					if (panelTrans.name == "UIEndGamePanel")
 					{
-						trans2.GetComponent<UIEndGamePanel>().ConfirmBtnClick();
+						panelTrans.GetComponent<UIEndGamePanel>().ConfirmBtnClick();
 						return;
 					}
-					if (trans2.name == "LoginScreenPanel")
+					if (panelTrans.name == "LoginScreenPanel")
 					{
                         Debug.Log ("****runbackground*****");
                         Application.Quit();
 						return;
 					}
 					SoundManager.instance.PlayExfSound(SoundType.btn_click);
-					Debug.Log(trans2.transform.name);
-					Destroy(trans2.gameObject);
+					Debug.Log(panelTrans.transform.name);
+					Destroy(panelTrans.gameObject);
 					if (trans.name == "PanelPopupWindow" && trans.childCount <= 1)//倒数第二个panel，不删除，设为不显示
 					{
 						trans.gameObject.SetActive(false);

@@ -183,28 +183,28 @@ public class UICardListController : MonoBehaviour
     }
     private void RemoveInnocentCardList()
     {
-        GameObject prefab = GameObject.Instantiate<GameObject>(GameResourcesManager.GetPrefab("ShowJackObj"));
-        prefab.transform.SetParent(Instance.transform, false);
-        prefab.name = "ShowJackObj";
+        GameObject showJackObj = GameObject.Instantiate<GameObject>(GameResourcesManager.GetPrefab("ShowJackObj"));
+        showJackObj.transform.SetParent(Instance.transform, false);
+        showJackObj.name = "ShowJackObj";
 
-        Text showJackMask = prefab.transform.Find("Title/Text").GetComponent<Text>();
+        Text showJackTitle = showJackObj.transform.Find("Title/Text").GetComponent<Text>();
         
-        GameObject obj = GameObject.Instantiate<GameObject>(GameResourcesManager.GetInnocentCardPrefab(GameDefaultManager.Instance._jackChessUnitKind.ToString()));
-        obj.transform.SetParent(prefab.transform, false);
-        obj.name = "JackCard";
+        GameObject jackCard = GameObject.Instantiate<GameObject>(GameResourcesManager.GetInnocentCardPrefab(GameDefaultManager.Instance._jackChessUnitKind.ToString()));
+        jackCard.transform.SetParent(showJackObj.transform, false);
+        jackCard.name = "JackCard";
 
         if (GameDefaultManager.Instance._roleKind == RoleKind.Jack)
         {
-            obj.transform.Find("back").gameObject.SetActive(false);
-            obj.transform.Find("front").gameObject.SetActive(true);
+            jackCard.transform.Find("back").gameObject.SetActive(false);
+            jackCard.transform.Find("front").gameObject.SetActive(true);
             string name = GameMainLogic.ReturnChineseName(GameDefaultManager.Instance._jackChessUnitKind);
-            showJackMask.text = "杰克就是，" + name;
+            showJackTitle.text = "杰克就是，" + name;
         }
         else
         {
-            obj.transform.Find("back").gameObject.SetActive(true);
-            obj.transform.Find("front").gameObject.SetActive(false);
-            showJackMask.text = "对手选择完毕！";
+            jackCard.transform.Find("back").gameObject.SetActive(true);
+            jackCard.transform.Find("front").gameObject.SetActive(false);
+            showJackTitle.text = "对手选择完毕！";
         }
         StartCoroutine(RemoveJackCardCoroutine());
     }
@@ -307,14 +307,14 @@ public class UICardListController : MonoBehaviour
     /// </summary>
     public void EvenRoundDealCards()
     {
-        Transform effectTrans = transform.Find("RoleCardList/CardList");
+        Transform cardListTrans = transform.Find("RoleCardList/CardList");
 
         foreach (ChessUnitKind cardID in GameDefaultManager.Instance._evenRoundCardList)
         {
             string name = cardID.ToString();
 
-            GameObject cardFrontObj = effectTrans.Find(name + "/front").gameObject;
-            GameObject cardBackObj = effectTrans.Find(name + "/back").gameObject;
+            GameObject cardFrontObj = cardListTrans.Find(name + "/front").gameObject;
+            GameObject cardBackObj = cardListTrans.Find(name + "/back").gameObject;
 
             cardFrontObj.SetActive(true);
             cardBackObj.SetActive(false);
@@ -337,8 +337,8 @@ public class UICardListController : MonoBehaviour
     {
         //            奇数回合
         int cnt = 0;
-        Transform effectTrans = transform.Find("RoleCardList/CardList");
-        foreach (Transform obj in effectTrans)
+        Transform cardListTrans = transform.Find("RoleCardList/CardList");
+        foreach (Transform obj in cardListTrans)
         {
             Destroy(obj.gameObject);
         }
@@ -349,7 +349,7 @@ public class UICardListController : MonoBehaviour
             string name = cardID.ToString();
 
             GameObject itemCard = GameObject.Instantiate<GameObject>(GameResourcesManager.GetRoleCardListPrefab(name));
-            itemCard.transform.SetParent(effectTrans, false);
+            itemCard.transform.SetParent(cardListTrans, false);
             itemCard.name = name;
 
             GameObject cardFrontObj = itemCard.transform.Find("front").gameObject;
@@ -374,7 +374,7 @@ public class UICardListController : MonoBehaviour
             string name = cardID.ToString();
 
             GameObject itemCard = GameObject.Instantiate<GameObject>(GameResourcesManager.GetRoleCardListPrefab(name));
-            itemCard.transform.SetParent(effectTrans, false);
+            itemCard.transform.SetParent(cardListTrans, false);
             itemCard.name = name;
             GameObject cardFrontObj = itemCard.transform.Find("front").gameObject;
             GameObject cardBackObj = itemCard.transform.Find("back").gameObject;
@@ -405,8 +405,8 @@ public class UICardListController : MonoBehaviour
     public void ResetRoleCardList(int day)
     {
         int cnt = 0;
-        Transform effectTrans = transform.Find("RoleCardList/CardList");
-        foreach (Transform obj in effectTrans)
+        Transform cardListTrans = transform.Find("RoleCardList/CardList");
+        foreach (Transform obj in cardListTrans)
         {
             Destroy(obj.gameObject);
         }
@@ -415,7 +415,7 @@ public class UICardListController : MonoBehaviour
             string name = cardID.ToString();
 
             GameObject itemCard = GameObject.Instantiate<GameObject>(GameResourcesManager.GetRoleCardListPrefab(name));
-            itemCard.transform.SetParent(effectTrans, false);
+            itemCard.transform.SetParent(cardListTrans, false);
             itemCard.name = name;
             GameObject cardFrontObj = itemCard.transform.Find("front").gameObject;
             GameObject cardBackObj = itemCard.transform.Find("back").gameObject;
@@ -438,7 +438,7 @@ public class UICardListController : MonoBehaviour
         {
             string name = cardID.ToString();
             GameObject itemCard = GameObject.Instantiate<GameObject>(GameResourcesManager.GetRoleCardListPrefab(name));
-            itemCard.transform.SetParent(effectTrans, false);
+            itemCard.transform.SetParent(cardListTrans, false);
             itemCard.name = name;
 
 

@@ -215,9 +215,9 @@ public class UICreatRoomPanelController : MonoBehaviour
     }
     private int GetModule()
     {
-        IEnumerable<Toggle> roundToggles = _moduleToggleGruop.ActiveToggles();
-        int roundTime = 0;
-        foreach (Toggle toggle in roundToggles)
+        IEnumerable<Toggle> moduleToggles = _moduleToggleGruop.ActiveToggles();
+        int module = 0;
+        foreach (Toggle toggle in moduleToggles)
         {
 
             if (toggle.isOn)
@@ -226,17 +226,17 @@ public class UICreatRoomPanelController : MonoBehaviour
                 {
                     //                       4人殖民扩充版    纽约版
                     case "Toggle0":
-                        roundTime = 0;
+                        module = 0;
                         break;
                     case "Toggle1":
-                        roundTime = 1;
+                        module = 1;
                         break;
                     default:
                         break;
                 }
             }
         }
-        return roundTime;
+        return module;
 
     }
 

@@ -163,14 +163,14 @@ public class UIEndGamePanel : MonoBehaviour
         PanelMainUIController.Instance.ShowUILoading();
         _playerAInfoUpdated = false;
         _playerBInfoUpdated = false;
-        WWWForm newForm = new WWWForm();
-        newForm.AddField("userid", GameDefaultManager._otherPlayerModel.userid);
-        newForm.AddField("currentuserid", GlobalListener.Instance.UserModel.userid);
-        StartCoroutine(WebManager.Instance.GetUserInfoServiceRequest(newForm));
+        WWWForm otherPlayerInfoForm = new WWWForm();
+        otherPlayerInfoForm.AddField("userid", GameDefaultManager._otherPlayerModel.userid);
+        otherPlayerInfoForm.AddField("currentuserid", GlobalListener.Instance.UserModel.userid);
+        StartCoroutine(WebManager.Instance.GetUserInfoServiceRequest(otherPlayerInfoForm));
         Debug.Log("++++++++"+GameDefaultManager._otherPlayerModel.userid);
-        WWWForm newForm1 = new WWWForm();
-        newForm1.AddField("userid", GlobalListener.Instance.UserModel.userid);
-        StartCoroutine(WebManager.Instance.GetUserInfoServiceRequest(newForm1));
+        WWWForm selfInfoForm = new WWWForm();
+        selfInfoForm.AddField("userid", GlobalListener.Instance.UserModel.userid);
+        StartCoroutine(WebManager.Instance.GetUserInfoServiceRequest(selfInfoForm));
     }
 
     internal static void ReseiveUserInfoSuccess(JsonData jsonData)

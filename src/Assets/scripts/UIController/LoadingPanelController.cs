@@ -7,7 +7,7 @@ public class LoadingPanelController : MonoBehaviour
     private RectTransform rectTran;
 
     private float _loadingWaitTime;
-    private int i = 0;
+    private int frameCount = 0;
     private Vector3 rotatePoint;
     //旋转速度
     private float rotateSpeed = 5;
@@ -50,8 +50,8 @@ public class LoadingPanelController : MonoBehaviour
         }
         else
         {
-            i++;
-            if (i % rotateSpeed == 0)
+            frameCount++;
+            if (frameCount % rotateSpeed == 0)
             {
                 rectTran.Rotate(Vector3.forward, 30);
             }

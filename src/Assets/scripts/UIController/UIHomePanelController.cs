@@ -99,23 +99,23 @@ public class UIHomePanelController : MonoBehaviour
     }
     public void CreateRobotRoomSuccess(JsonData jsonData)
     {
-        GameObject RoomCell = null;
+        GameObject roomCell = null;
         if (transform.root.Find("RoomCell") != null)
         {
-            RoomCell = transform.root.Find("RoomCell").gameObject;
+            roomCell = transform.root.Find("RoomCell").gameObject;
         }
         else
         {
-            RoomCell = Instantiate<GameObject>(GameResourcesManager.GetUIPrefab("RoomCell"));
-            RoomCell.transform.SetParent(transform.root);
-            RoomCell.name = "RoomCell";
+            roomCell = Instantiate<GameObject>(GameResourcesManager.GetUIPrefab("RoomCell"));
+            roomCell.transform.SetParent(transform.root);
+            roomCell.name = "RoomCell";
         }
         try
         {
             RoomModel roomModel = new RoomModel();
             JsonUtility.FromJsonOverwrite(jsonData["data"].ToJson(), roomModel);
-            RoomCell.GetComponent<global::RoomCell>().RoomModel = roomModel;
-            RoomCell.GetComponent<global::RoomCell>().JoinRoomSuccess();
+            roomCell.GetComponent<RoomCell>().RoomModel = roomModel;
+            roomCell.GetComponent<RoomCell>().JoinRoomSuccess();
         }
         catch (System.Exception e)
         {
@@ -148,9 +148,9 @@ public class UIHomePanelController : MonoBehaviour
             PanelMainUIController.Instance.ShowUIMsgBox("未获取到链接，请退出重试", 1f);
             return;
         }
-        GameObject ruleIntroductionController = PanelMainUIController.Instance.AddUI(PanelMainUIController.UILayer.L_Top, "UIRuleIntroductionPanel", 100);
+        GameObject ruleIntroductionPanel = PanelMainUIController.Instance.AddUI(PanelMainUIController.UILayer.L_Top, "UIRuleIntroductionPanel", 100);
         PanelMainUIController.Instance.PanelPopupWindow.SetActive(false);
-        ruleIntroductionController.transform.Find("WebView").GetComponent<UniWebView>().urlOnStart= GlobalListener.Instance._systemConfig.ruleintroduceurl;
+        ruleIntroductionPanel.transform.Find("WebView").GetComponent<UniWebView>().urlOnStart= GlobalListener.Instance._systemConfig.ruleintroduceurl;
     }
 
     void GameHallBtnClick()
@@ -206,23 +206,23 @@ public class UIHomePanelController : MonoBehaviour
     public void QuickJoinSuccess(JsonData jsonData)
     {
         Debug.Log("QuickJoinSuccess");
-        GameObject RoomCell = null;
+        GameObject roomCell = null;
         if (transform.root.Find("RoomCell") != null)
         {
-            RoomCell = transform.root.Find("RoomCell").gameObject;
+            roomCell = transform.root.Find("RoomCell").gameObject;
         }
         else
         {
-            RoomCell = Instantiate<GameObject>(GameResourcesManager.GetUIPrefab("RoomCell"));
-            RoomCell.transform.SetParent(transform.root);
-            RoomCell.name = "RoomCell";
+            roomCell = Instantiate<GameObject>(GameResourcesManager.GetUIPrefab("RoomCell"));
+            roomCell.transform.SetParent(transform.root);
+            roomCell.name = "RoomCell";
         }
         try
         {
             RoomModel roomModel = new RoomModel();
             JsonUtility.FromJsonOverwrite(jsonData["data"].ToJson(), roomModel);
-            RoomCell.GetComponent<global::RoomCell>().RoomModel = roomModel;
-            RoomCell.GetComponent<global::RoomCell>().JoinRoomSuccess();
+            roomCell.GetComponent<RoomCell>().RoomModel = roomModel;
+            roomCell.GetComponent<RoomCell>().JoinRoomSuccess();
         }
         catch (System.Exception e)
         {

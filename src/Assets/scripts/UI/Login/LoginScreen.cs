@@ -57,9 +57,9 @@ public class LoginScreen : MonoBehaviour
 
         if (AsyncImageDownload.Instance == null)
         {
-            GameObject AsyncImageDownloadPrefab = GameResourcesManager.GetPrefab("AsyncImageDownload");
-            GameObject AsyncImageDownload = Instantiate(AsyncImageDownloadPrefab);
-            AsyncImageDownload.name = "AsyncImageDownload";
+            GameObject asyncImageDownloadPrefab = GameResourcesManager.GetPrefab("AsyncImageDownload");
+            GameObject asyncImageDownload = Instantiate(asyncImageDownloadPrefab);
+            asyncImageDownload.name = "AsyncImageDownload";
         }
 
         if (WebManager.Instance.IsFirstStartApp)
@@ -146,19 +146,19 @@ public class LoginScreen : MonoBehaviour
     /// </summary>
     void AutoLogin()
     {
-        string peUserName = PlayerPrefs.GetString("login_user_name", "defaultValue");
+        string userName = PlayerPrefs.GetString("login_user_name", "defaultValue");
         string password = PlayerPrefs.GetString("login_password", "defaultValue");
         string logintype = PlayerPrefs.GetString("logintype", "defaultValue");
 
-        Debug.Log("user_name " + peUserName);
+        Debug.Log("user_name " + userName);
         Debug.Log("password " + (password == "defaultValue" ? password : "******"));
         Debug.Log("Logintype " + logintype);
 
-        if (peUserName != "defaultValue" && password != "defaultValue" && logintype != "defaultValue")
+        if (userName != "defaultValue" && password != "defaultValue" && logintype != "defaultValue")
         {
             if (logintype.Equals("1"))
             {
-                _UserNameInput.text = peUserName;
+                _UserNameInput.text = userName;
             }
             else if (logintype.Equals("2"))
             {
@@ -169,7 +169,7 @@ public class LoginScreen : MonoBehaviour
                 _UserNameInput.text = "QQ登录";
             }
             _PasswordInput.text = password;
-            _userName = peUserName;
+            _userName = userName;
             _userPassword = password;
 
             LoginInBtnOnClick(int.Parse(logintype), _userName, _userPassword);

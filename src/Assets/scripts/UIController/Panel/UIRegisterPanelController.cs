@@ -168,8 +168,8 @@ public class UIRegisterPanelController : MonoBehaviour
     /// <summary>
     /// Checks the captcha input.
     /// </summary>
-    /// <param name="arg0">Captcha text.</param>
-    bool CheckCaptcha(string arg0)
+    /// <param name="captchaCode">Captcha text.</param>
+    bool CheckCaptcha(string captchaCode)
     {
         if (_CaptchaPass)
         {
@@ -181,7 +181,7 @@ public class UIRegisterPanelController : MonoBehaviour
             return false;
         }
 
-        if (string.IsNullOrEmpty(arg0))
+        if (string.IsNullOrEmpty(captchaCode))
         {
             PanelMainUIController.Instance.ShowUIMsgBox("验证码不能为空", 1f);
             return false;
